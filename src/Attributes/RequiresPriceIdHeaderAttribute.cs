@@ -1,0 +1,6 @@
+namespace api.Attributes;
+
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Method)]
+public class RequiresPriceIdHeaderAttribute : Attribute
+{
+}

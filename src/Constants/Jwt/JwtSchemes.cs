@@ -1,0 +1,7 @@
+namespace api.Constants.Jwt;
+
+public static class JwtSchemes
+{
+    public const string Customer  = "Customer";
+    public const string Admin     = "Admin";
+}

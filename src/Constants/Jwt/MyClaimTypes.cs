@@ -1,0 +1,6 @@
+namespace api.Constants.Jwt;
+
+public static class MyClaimTypes
+{
+    public const string PriceId = "PriceId";
+}

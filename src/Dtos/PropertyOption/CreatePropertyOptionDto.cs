@@ -1,0 +1,8 @@
+namespace api.Dtos.PropertyOption
+{
+    public class CreatePropertyOptionDto
+    {
+        public int GroupPropertyId { get; set; }
+        public object Value { get; set; }
+    }
+}

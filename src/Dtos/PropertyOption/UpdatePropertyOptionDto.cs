@@ -1,0 +1,7 @@
+namespace api.Dtos.PropertyOption
+{
+    public class UpdatePropertyOptionDto
+    {
+        public object Value { get; set; }
+    }
+}

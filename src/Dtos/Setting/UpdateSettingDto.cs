@@ -1,0 +1,7 @@
+namespace api.Dtos.Setting
+{
+    public class UpdateSettingDto
+    {
+        public object? SettingValue { get; set; }
+    }
+}

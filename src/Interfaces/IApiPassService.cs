@@ -1,0 +1,6 @@
+namespace api.Interfaces;
+
+public interface IApiPassService
+{
+    Task<bool> CheckApiPassAsync(string apiPass);
+}

@@ -1,0 +1,8 @@
+using api.Models;
+
+namespace api.Interfaces;
+
+public interface IBankRepository
+{
+    Task<List<Bank>> GetAllAsync();
+}

@@ -1,0 +1,16 @@
+using api.Dtos.Cart;
+using api.Dtos.PosInvoice;
+using api.Models;
+
+namespace api.Interfaces;
+
+public interface ICartsRepository
+{
+    Task<CartResponse> GetClientCartItemsAsync(int? clientId = null, string? sessionId = null);
+    Task<CartDto> AddCartItem(Cart cartItem);
+    Task<CheckCanAddItemDto> CheckCanAddItem(Cart cartItem);
+    Task<UpdateCartResponse?> UpdateCartItemQuantityAsync(int cartId, decimal quantity);
+    Task<DeleteCartDto?> RemoveCartItem(int cartId);
+    Task ClearClientCart(int? clientId = null, string? sessionId = null);
+    Task TransferGuestCartToUser(string sessionId, int clientId);
+}

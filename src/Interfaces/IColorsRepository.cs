@@ -1,0 +1,10 @@
+using api.Dtos;
+using api.Dtos.InvoiceRow;
+using api.Models;
+
+namespace api.Interfaces;
+
+public interface IColorsRepository
+{
+    Task<PaginatedList<Color>> GetAllColorsAsync(PagedRequestDto pagedRequestDto);
+}

@@ -1,0 +1,7 @@
+using api.Models;
+namespace api.Interfaces;
+
+public interface IHallRepository
+{
+    Task<List<Hall>> GetAllAsync();
+}

@@ -1,0 +1,14 @@
+using api.Models;
+
+namespace api.Interfaces
+{
+    public interface ISqlJobRepository
+    {
+        Task<SqlJob> GetSqlJobAsync();
+        /// <summary>
+        /// The interval is in seconds; create and drop both return a text result.
+        /// </summary>
+        Task<string> CreateSyncJobAsync(int intervalSeconds);
+        Task<string> DropSyncJobAsync();
+    }
+}

@@ -1,0 +1,8 @@
+using api.Models;
+
+namespace api.Interfaces;
+
+public interface ITawlaRepository
+{
+    Task<List<Tawla>> GetAllAsync();
+}

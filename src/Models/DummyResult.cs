@@ -1,0 +1,9 @@
+namespace api.Models;
+
+/// <summary>
+/// Holds a single decimal result read from a query.
+/// </summary>
+public class DummyResult
+{
+    public decimal Value { get; set; }
+}

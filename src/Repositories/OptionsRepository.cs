@@ -1,0 +1,31 @@
+using api.Interfaces;
+using api.Models;
+using Microsoft.EntityFrameworkCore;
+
+namespace api.Repositories;
+
+public class OptionsRepository : IOptionsRepository
+{
+    private readonly AppDbContext _context;
+
+    public OptionsRepository(AppDbContext context)
+    {
+        _context = context;
+    }
+
+    public async Task<List<Option>> GetAllOptionsAsync()
+    {
+        // Loads every row untracked-or-not as stored; no filtering or ordering is applied.
+        var options = await _context.Options.ToListAsync();
+        return options;
+    }
+
+    /// <summary>
+    /// Synchronous despite the Async suffix; returns null when no option has the given code.
+    /// </summary>
+    public Option GetOptionValueByCodeAsync(string optionCode)
+    {
+        var option = _context.Options.FirstOrDefault(o => o.OptionCode == optionCode);
+        return option;
+    }
+}

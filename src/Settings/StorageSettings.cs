@@ -1,0 +1,10 @@
+namespace api.Settings
+{
+    /// <summary>
+    /// Root folder for stored images; empty until configured.
+    /// </summary>
+    public class StorageSettings
+    {
+        public string ImagesStoragePath { get; set; } = string.Empty;
+    }
+}
