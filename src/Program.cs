@@ -5,7 +5,6 @@ using api.Interfaces;
 using api.Mappers;
 using api.Models;
 using api.Repositories;
-using api.Repositories.Option_Repositories;
 using api.Seeders;
 using api.Services;
 using api.Settings;

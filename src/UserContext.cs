@@ -1,6 +1,7 @@
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using api.Dtos;
+using api.Services;
 using Microsoft.AspNetCore.Authentication;
 
 /// <summary>

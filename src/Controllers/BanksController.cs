@@ -1,5 +1,4 @@
 using System.Security.Claims;
-using api.Dtos.Bank;
 using api.Extensions;
 using api.Helpers;
 using api.Interfaces;

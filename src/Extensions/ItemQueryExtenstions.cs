@@ -1,5 +1,4 @@
 using api.Dtos.Item;
-using api.Mapping;
 using api.Models;
 
 namespace api.Extensions

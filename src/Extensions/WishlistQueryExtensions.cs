@@ -2,7 +2,6 @@ using System.Linq;
 using api.Controllers;
 using api.Dtos;
 using api.Dtos.Wishlist;
-using api.Mapping;
 using api.Models;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;

@@ -1,4 +1,3 @@
-using api.Dtos.Image;
 using api.Extensions;
 using api.Models;
 

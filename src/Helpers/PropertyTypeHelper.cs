@@ -7,7 +7,7 @@ namespace api.Helpers
 {
     public static class PropertyTypeHelper
     {
-        public static string ToName(PropertyType type)
+        public static string ToName(this PropertyType type)
         {
             return _map[type];
         }

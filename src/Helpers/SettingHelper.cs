@@ -7,7 +7,7 @@ namespace api.Helpers
     public static class SettingHelper
     {
 
-        public static object GetSettingValue(string value, string valueType)
+        public static object GetSettingValue(this string value, string valueType)
         {
             return valueType switch
             {

@@ -1,5 +1,4 @@
 using api.Dtos.Cart;
-using api.Dtos.PosInvoice;
 using api.Models;
 
 namespace api.Interfaces;

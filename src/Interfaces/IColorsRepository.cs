@@ -1,5 +1,4 @@
 using api.Dtos;
-using api.Dtos.InvoiceRow;
 using api.Models;
 
 namespace api.Interfaces;

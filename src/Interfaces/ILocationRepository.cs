@@ -1,4 +1,3 @@
-using api.Dtos.Location;
 using api.Models;
 
 namespace api.Interfaces

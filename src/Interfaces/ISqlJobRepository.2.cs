@@ -2,9 +2,8 @@ using api.Models;
 
 namespace api.Interfaces
 {
-    public interface ISqlJobRepository
+    public partial interface ISqlJobRepository
     {
-        Task<SqlJob> GetSqlJobAsync();
         /// <summary>
         /// The interval is in seconds; create and drop both return a text result.
         /// </summary>

@@ -2,10 +2,8 @@ using api.Models;
 
 namespace api.Interfaces;
 
-public interface ISqlJobRepository
+public partial interface ISqlJobRepository
 {
     Task<SqlJob?> GetSqlJobAsync();
-    Task<string> CreateSyncJobAsync(int intervalSeconds);
-    Task<string> DropSyncJobAsync();
 
 }

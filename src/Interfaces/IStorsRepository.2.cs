@@ -2,10 +2,8 @@ using api.Models;
 
 namespace api.Interfaces
 {
-    public interface IStorsRepository
+    public partial interface IStorsRepository
     {
-        Task<List<Stor>> GetAllStores();
-
         /// <summary>
         /// Only the stopped flag can be changed; null is returned when no store matches.
         /// </summary>

@@ -2,8 +2,7 @@ using api.Models;
 
 namespace api.Interfaces;
 
-public interface IStorsRepository
+public partial interface IStorsRepository
 {
     Task<List<Stor>> GetAllStores();
-    Task<Stor?> UpdateStorDetails(int storId, bool isStopped);
 }

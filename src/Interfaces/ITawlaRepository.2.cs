@@ -2,7 +2,7 @@ using api.Models;
 
 namespace api.Interfaces
 {
-    public interface ITawlaRepository
+    public partial interface ITawlaRepository
     {
         /// <summary>
         /// Returns every entry, unfiltered.

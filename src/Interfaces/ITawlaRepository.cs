@@ -2,7 +2,6 @@ using api.Models;
 
 namespace api.Interfaces;
 
-public interface ITawlaRepository
+public partial interface ITawlaRepository
 {
-    Task<List<Tawla>> GetAllAsync();
 }

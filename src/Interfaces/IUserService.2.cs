@@ -2,9 +2,8 @@ using api.Models;
 
 namespace api.Interfaces
 {
-    public interface IUserService
+    public partial interface IUserService
     {
-        Task<User?> GetWebUser();
         /// <summary>
         /// Nullable result gives a third state beyond granted and denied.
         /// </summary>

@@ -2,7 +2,7 @@ using api.Models;
 
 namespace api.Interfaces;
 
-public interface IUserService
+public partial interface IUserService
 {
     Task<User?> GetWebUser();
 }

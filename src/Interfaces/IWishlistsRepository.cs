@@ -2,11 +2,12 @@ using api.Dtos.Wishlist;
 using api.Models;
 namespace api.Interfaces;
 
-public interface IWishlistsRepository
+public partial interface IWishlistsRepository
 {
+    /// <summary>
+    /// The owner is given either as a client id or as a guest session id.
+    /// </summary>
     Task<List<WishlistDto>> GetClientWishlistItemsAsync(int? clientId = null, string? sessionId = null);
     Task<Models.Wishlist> AddWishlistItem(Models.Wishlist wishlist);
-    Task<Models.Wishlist?> UpdateWishlistItemQuantityAsync(int wishlistId, decimal quantity);
     Task<Models.Wishlist?> RemoveWishlistItem(int wishlistId);
-    Task ClearClientWishlistItems(int? clientId = null, string? sessionId = null);
 }

@@ -1,5 +1,4 @@
 using api.Dtos.AccountReport;
-using api.Dtos.Response;
 using api.Helpers;
 using api.Models;
 

@@ -1,5 +1,4 @@
 using api.Dtos.Item;
-using api.Dtos.Unit;
 using api.Dtos.Wishlist;
 using api.Helpers;
 using api.Models;

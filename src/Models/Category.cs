@@ -15,5 +15,5 @@ public class Category
     /// </summary>
     public ICollection<Category> Children { get; set; } = new List<Category>();
 
-    public ICollection<Product> Products { get; set; } = new List<Product>();
+    public ICollection<Item> Products { get; set; } = new List<Item>();
 }

@@ -17,4 +17,7 @@ public class City
 
     // Links to all addresses in this city.
     public ICollection<Address> Addresses { get; set; } = new List<Address>();
+
+    // One-to-one shipping price of the city.
+    public ShippingPrice? ShippingPrice { get; set; }
 }

@@ -6,7 +6,7 @@ namespace api.Models;
 /// A property whose PropertyType decides how its values are given; it links to groups through
 /// GroupProperty.
 /// </summary>
-public class Property
+public partial class Property
 {
     public int PropertyId { get; set; }
     public string? Name { get; set; }

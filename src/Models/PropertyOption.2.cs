@@ -3,7 +3,7 @@ namespace api.Models;
 /// <summary>
 /// One allowed value for a property within a specific group, tied by GroupPropertyId.
 /// </summary>
-public class PropertyOption
+public partial class PropertyOption
 {
     public int OptionId { get; set; }
     public string Value { get; set; } = string.Empty;

@@ -3,7 +3,7 @@ namespace api.Models;
 /// <summary>
 /// Size lookup; XOrder is nullable, so ordering needs a fallback for null.
 /// </summary>
-public class Size
+public partial class Size
 {
     public int SizeId { get; set; }
     public int? SizeCode { get; set; }

@@ -3,7 +3,7 @@ namespace api.Models;
 /// <summary>
 /// A state belongs to one country and groups its cities and addresses.
 /// </summary>
-public class State
+public partial class State
 {
     public int StateId { get; set; }
     public string? StateName { get; set; }

@@ -3,7 +3,7 @@ namespace api.Models;
 /// <summary>
 /// Optional media links and text for an item type, keyed by TypeId.
 /// </summary>
-public class TypeDetails
+public partial class TypeDetails
 {
     public int TypeDetailsId { get; set; }
     public int TypeId { get; set; }

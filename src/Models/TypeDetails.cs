@@ -5,7 +5,7 @@ namespace api.Models;
 /// <summary>
 /// Optional item barcode.
 /// </summary>
-public class TypeDetails
+public partial class TypeDetails
 {
     public string? ItemBarcode { get; set; }
 }

@@ -3,7 +3,7 @@ namespace api.Models;
 /// <summary>
 /// Stock for a type in a specific store; quantities may be null when not yet recorded.
 /// </summary>
-public class TypeQuantity
+public partial class TypeQuantity
 {
     public int QuantityId { get; set; }
     public int TypeId { get; set; }

@@ -5,10 +5,9 @@ namespace api.Models;
 /// <summary>
 /// Per-year stock movement for a type; YearId may be null.
 /// </summary>
-public class TypeQuantity
+public partial class TypeQuantity
 {
     public int TypeQuantityId { get; set; } // Primary key in the database
-    public int TypeId { get; set; } // Foreign key to the Type table
     public int?    YearId         { get; set; }
     /// <summary>
     /// In and out quantities and costs are nullable; a balance calculation must choose a fallback
@@ -26,6 +25,4 @@ public class TypeQuantity
     /// </summary>
     public DateOnly? LastDate       { get; set; }
     public int?    LastDateTime   { get; set; }
-
-    public Item Item { get; set; }
 }

@@ -268,7 +268,7 @@ public class ItemsRepository : IItemsRepository
         return new PaginatedList<ItemDto>(
             pageNumber: query.PageNumber,
             pageSize: pageSize,
-            totalCount: totalCount,
+            count: totalCount,
             itemsDto
         );
     }

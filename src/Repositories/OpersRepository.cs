@@ -7,7 +7,6 @@ using api.Dtos.Cart;
 using api.Dtos.FatDet;
 using api.Dtos.Oper;
 using api.Dtos.Receipt;
-using api.Dtos.Responses;
 using api.Helpers;
 using api.Interfaces;
 using api.Mappers;

@@ -1,4 +1,3 @@
-using api.Dtos.Category;
 using api.Dtos.Wishlist;
 using api.Extensions;
 using api.Interfaces;
@@ -26,7 +25,7 @@ namespace api.Repositories
         {
             var wishlistItems = await _context.Wishlists.AsQueryable().FilterByClientOrSession(clientId: clientId, sessionId: sessionId).Include(c => c.Item).ToListAsync();
 
-            var wishlist = wishlistItems.Select(w => w.ToDto(itemDto: _itemMapper.ToDto(itemModel: w.Item))).ToList();
+            var wishlist = wishlistItems.Select(w => w.ToDto(itemDto: _itemMapper.ToDto(item: w.Item))).ToList();
 
             return wishlist;
         }

@@ -3,10 +3,7 @@ using System.Linq.Expressions;
 using api.Controllers;
 using api.Data;
 using api.Dtos;
-using api.Dtos.Fat;
 using api.Dtos.Item;
-using api.Dtos.Order;
-using api.Dtos.Selling;
 using api.Extensions;
 using api.Helpers;
 using api.Interfaces;
@@ -324,7 +321,7 @@ namespace api.Services
                 _item, mainImageUrl, allImagesUrl,
                 ItemPrices, offer, customerQty, resideQty,
                 allowSaleWithMinusStoreQty, sameItemBrandsVariants,
-                brandsName: sameTypesUnitsNames
+                units: sameTypesUnitsNames
             );
 
             return itemDto;

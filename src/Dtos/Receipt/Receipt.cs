@@ -34,7 +34,7 @@ namespace api.Dtos.Receipt
 
     public class ReceiptItem
     {
-        public Item Item { get; set; }
+        public Models.Item Item { get; set; }
 
         public decimal Quantity { get; set; }
         public decimal Price { get; set; }
@@ -43,7 +43,7 @@ namespace api.Dtos.Receipt
 
     public class ReceiptItemValues
     {
-        public Item Item { get; set; }
+        public Models.Item Item { get; set; }
         public decimal Quantity { get; set; }
         public decimal Price { get; set; }
         public decimal Total { get; set; }                 // السعر قبل الخصم

@@ -1,0 +1,21 @@
+using System.Text.Json.Serialization;
+
+namespace api.Dtos.Address
+{
+    public class AddressCreateDto
+    {
+        /// <summary>
+        /// Set from the token by the controller, never read from the request body.
+        /// </summary>
+        [JsonIgnore]
+        public int ClientId { get; set; }
+        public int CountryId { get; set; }
+        public int StateId { get; set; }
+        public int CityId { get; set; }
+        public string FullName { get; set; } = string.Empty;
+        public string PhoneNumber { get; set; } = string.Empty;
+        public string StreetAddress { get; set; } = string.Empty;
+        public string? Notes { get; set; }
+        public bool IsDefault { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace api.Dtos.Auth
+{
+    public class LoginRequestDto
+    {
+        [EmailAddress(ErrorMessage = "Invalid email format")]
+        public string? Email { get; set; }
+
+        [Phone(ErrorMessage = "Invalid phone format")]
+        public string? PhoneNumber { get; set; }
+
+        [Required(ErrorMessage = "Password is required")]
+        public required string Password { get; set; }
+    }
+}
