@@ -35,7 +35,7 @@ public class UserContext : IUserContext
             if (token != null && http != null)
             {
                 // Blocks on the async handler because the property getter cannot await.
-                var result = http.AuthenticateAsync().GetAwaiter().GetResult();
+                var result = http.AuthenticateAsync("Customer").GetAwaiter().GetResult();
                 if (result.Succeeded && result.Principal != null)
                 {
                     return BuildFromClaims(result.Principal.Claims);

@@ -7,7 +7,7 @@ namespace api.Helpers
 {
     public static class PaymentSettingsEncryptionHelper
     {
-        public const string EncryptionKey = "YOUR_BASE64_AES_KEY_PLACEHOLDER";
+        public const string EncryptionKey = "/n1jPgllrEHKZ/HMtp/8smOJExU7zXTT1Ub/YdlEhic=";
 
         public static string Encrypt(string plainText)
         {

@@ -1,3 +1,4 @@
+using api.Constants.Payment;
 using api.Dtos.Oper;
 using api.Dtos.Payment;
 using api.Dtos.Receipt;
@@ -25,14 +26,16 @@ namespace api.Services
         private IPaymentSettingsRepository _paymentSettingsRepo;
         private UrlHelper _urlHelper;
         private IPaymentOptionsRepository _paymentOptionsRepo;
+        private IConfiguration _configuration;
 
         public PaymentService(AppDbContext context, IImagesService imagesService, ICartMapper cartMapper,
             IReceiptService receiptService, IItemsRepository itemsRepository, HttpClient httpClient,
             IOpersRepository opersRepository, ISettingService settingService,
             IPaymentSettingsRepository paymentSettingsRepository, UrlHelper urlHelper,
-            IPaymentOptionsRepository paymentOptionsRepo
+            IPaymentOptionsRepository paymentOptionsRepo, IConfiguration configuration
             )
         {
+            _configuration = configuration;
             _context = context;
             _imagesService = imagesService;
             _cartMapper = cartMapper;
@@ -175,7 +178,10 @@ namespace api.Services
             _httpClient.DefaultRequestHeaders.Add("api-key", paymentSettings.IsLive ? paymentSettings.ApiKey : paymentSettings.TestApiKey);
 
             // 🔹 Determine API base URL (live or test)
-            string baseUrl = paymentSettings.IsLive ? "https://api.kashier.io" : "https://test-api.kashier.io";
+            // Kashier:BaseUrl and Kashier:TestBaseUrl settings, by default the public addresses.
+            string baseUrl = paymentSettings.IsLive
+                ? _configuration["Kashier:BaseUrl"] ?? PaymentConstants.BaseUrl
+                : _configuration["Kashier:TestBaseUrl"] ?? PaymentConstants.TestBaseUrl;
 
             var response = await _httpClient.PostAsync(baseUrl + "/v3/payment/sessions", content);
             var rawResponse = await response.Content.ReadAsStringAsync();

@@ -1,4 +1,5 @@
 using System.Net;
+using api.Constants.SMS;
 using api.Interfaces;
 
 namespace api.Services
@@ -7,10 +8,12 @@ namespace api.Services
     {
         private readonly ISMSSettingsRepository _smsSettingsRepo;
         private readonly HttpClient _httpClient;
+        private readonly IConfiguration _configuration;
 
-        public SMSService(ISMSSettingsRepository smsSettingsRepo, HttpClient httpClient
+        public SMSService(ISMSSettingsRepository smsSettingsRepo, HttpClient httpClient, IConfiguration configuration
         )
         {
+            _configuration = configuration;
             _smsSettingsRepo = smsSettingsRepo;
             _httpClient = httpClient;
         }
@@ -26,7 +29,8 @@ namespace api.Services
             }
             // Every value travels in the query string with an empty body; only the message is
             // URL-encoded.
-            var url = $"{"https://smsmisr.com/api/SMS/"}?environment=1" +
+            // The gateway address is the SmsMisr:BaseUrl setting, by default the public one.
+            var url = $"{_configuration["SmsMisr:BaseUrl"] ?? SMSConstants.BaseUrl}?environment=1" +
             $"&username={smsSettings.Username}&password={smsSettings.Password}&sender={smsSettings.SenderId}&mobile={toPhoneNumber}&language=1" +
             $"&message={WebUtility.UrlEncode(message)}";
             var response = await _httpClient.PostAsync(url, null);
