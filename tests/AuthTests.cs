@@ -5,8 +5,7 @@ using System.Text.Json;
 
 namespace api.Tests;
 
-[Collection(ShopCollection.Name)]
-public class AuthTests(ShopFixture shop)
+public class AuthTests(ShopFixture shop) : IClassFixture<ShopFixture>
 {
     [Fact]
     public async Task GuestLogin_GivesATokenThatTheGuestOrCustomerPolicyAccepts()

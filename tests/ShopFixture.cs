@@ -12,15 +12,9 @@ using Stubs.SqlServer;
 
 namespace api.Tests;
 
-[CollectionDefinition(Name)]
-public class ShopCollection : ICollectionFixture<ShopFixture>
-{
-    public const string Name = "shop";
-}
-
 /// <summary>
 /// The real program, started in-process against the stand-ins of stubs/ (SQL Server with fresh
-/// databases from the schema and the sample data, SMTP, SMS Misr and Kashier).
+/// databases from the schema and the sample data, SMTP, SMS Misr and Kashier); one per test class.
 /// </summary>
 public sealed class ShopFixture : IDisposable
 {
