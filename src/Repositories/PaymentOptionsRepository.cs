@@ -65,7 +65,6 @@ public class PaymentOptionsRepository : IPaymentOptionsRepository
         existing.AllowedOnlinePaymentMethods = options.AllowedOnlinePaymentMethods;
         // Removal and field updates commit together in one SaveChanges, so either both persist or
         // neither does.
-        _context.PaymentOptions.Update(existing);
         await _context.SaveChangesAsync();
         return existing;
     }
