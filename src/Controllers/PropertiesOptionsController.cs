@@ -36,7 +36,7 @@ public class PropertiesOptionsController(IPropertiesOptionsRepository properties
     public async Task<IActionResult> AddPropertyOption(CreatePropertyOptionDto createPropertyOptionDto)
     {
         var propertyOption = await _propertiesOptionsRepository.AddPropertyOptionAsync(createPropertyOptionDto.ToPropertyOption());
-        return CreatedAtAction(nameof(GetPropertyOptionById), new {propertyOption.OptionId}, propertyOption.ToDto());
+        return CreatedAtAction(nameof(GetPropertyOptionById), new { propertyOptionId = propertyOption.OptionId }, propertyOption.ToDto());
     }
 
     [HttpPut]
