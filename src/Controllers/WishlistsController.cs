@@ -62,10 +62,7 @@ public class WishlistsController : ControllerBase
         createWishlistDto.ClientId = clientId;
         createWishlistDto.SessionId = sessionId;
         var wishlist = WishlistMappers.ToWishlist(createWishlistDto);
-        await _wishlistsRepository.AddWishlistItem(wishlist);
-
-
-        return wishlist;
+        return await _wishlistsRepository.AddWishlistItem(wishlist);
     }
 
     [HttpDelete("clear")]

@@ -145,9 +145,10 @@ public class CartsRepository : ICartsRepository
         {
 
             // checking max quantity
-            if (existingCartItem?.Item?.UnitDetails?.MaxQty is not null)
+            var unitDetails = existingCartItem?.Item?.UnitDetails ?? await _context.UnitsDetails.FirstOrDefaultAsync(u => u.UnitId == cartItem.UnitId);
+            if (unitDetails?.MaxQty is not null)
             {
-                var maxQty = existingCartItem.Item.UnitDetails.MaxQty;
+                var maxQty = unitDetails.MaxQty;
                 if ((existingCartItem is null && cartItem.Quantity > maxQty) || (existingCartItem is not null && existingCartItem.Quantity + cartItem.Quantity > maxQty))
                 {
                     return new CheckCanAddItemDto
