@@ -72,8 +72,8 @@ public class Item
     public List<ItemPropertyValue> PropertiesValues { get; set; } =
         new List<ItemPropertyValue>();
     /// <summary>
-    /// FatDets serializes with Item, while FatDet.Item points back here, so only FatDet.OperHead is
-    /// ignored.
+    /// Ignored in JSON to stop the Item and FatDet cycle (FatDet.Item points back here).
     /// </summary>
+    [JsonIgnore]
     public List<FatDet> FatDets { get; set; } = new List<FatDet>();
 }
