@@ -69,6 +69,14 @@ public sealed class ShopFixture : IDisposable
         return client;
     }
 
+    /// <summary>A client of the program started with one setting changed, against the same stand-ins.</summary>
+    public HttpClient CreateClient(string token, string setting, string value)
+    {
+        var client = _factory.WithWebHostBuilder(b => b.UseSetting(setting, value)).CreateClient();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        return client;
+    }
+
     public async Task<HttpClient> AdminAsync()
     {
         var reply = await CreateClient().GetFromJsonAsync<JsonElement>($"/api/dashboard/check-api-pass?apiPass={Uri.EscapeDataString(AdminPass)}");

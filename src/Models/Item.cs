@@ -72,8 +72,9 @@ public class Item
     public List<ItemPropertyValue> PropertiesValues { get; set; } =
         new List<ItemPropertyValue>();
     /// <summary>
-    /// FatDets serializes with Item, while FatDet.Item points back here, so only FatDet.OperHead is
-    /// ignored.
+    /// Ignored in JSON: FatDet.Item points back here, so a new order's lines would serialize
+    /// each other endlessly.
     /// </summary>
+    [JsonIgnore]
     public List<FatDet> FatDets { get; set; } = new List<FatDet>();
 }
