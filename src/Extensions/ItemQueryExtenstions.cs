@@ -44,7 +44,7 @@ namespace api.Extensions
                     ((i.TypeQuantities
                     .Where(tq => tq.Stor != null && (tq.Stor.StorDetails == null || tq.Stor.StorDetails.IsStopped != true))
                     .Sum(tq => tq.CurrentQuantity) / i.UnitConvert) -
-                    (AppDbContext.GetTotalApiReservedQtyByTypeId(i.TypeId ?? 0) / i.UnitConvert) ?? 0) - outerQuantity
+                    (AppDbContext.GetTotalApiReservedQtyByTypeId(i.TypeId ?? 0) / i.UnitConvert) - outerQuantity / i.UnitConvert ?? 0)
             });
             return itemQuery;
         }

@@ -255,9 +255,9 @@ namespace api.Services
             // ---- Compute item Quantity ---- //
             var qty = item.Quantity;
             var resideQty = qty;
-            // The quantity shown is the stock minus the reserved quantity for the item's type. It
-            // can be negative.
-            resideQty -= await _outerDbContext.GetResideReserveQtyAsync(_item.TypeId ?? 0);
+            // The quantity shown is the stock minus the reserved quantity for the item's type,
+            // converted from base units to this unit. It can be negative.
+            resideQty -= await _outerDbContext.GetResideReserveQtyAsync(_item.TypeId ?? 0) / _item.UnitConvert ?? 0;
 
             // ---- Compute price ---- //
             var defaultPriceId = await _settingService.GetIntAsync("default_price_class");
@@ -438,20 +438,18 @@ namespace api.Services
             var hideUnAvailableItems = allowSaleWithMinusStoreQty
                 ? false
                 : await _settingService.GetBoolAsync("hide_unavailable_items") ?? false;
+            // Items without FatDets are left out, so the count covers only the items that sold.
             var itemsQueryFilter = _dbContext.Items
-                .MarketFilters(displayUnitType, hideUnAvailableItems, 0);
-            // This count covers every item that passes the market filters, whether or not it has
-            // FatDets rows.
+                .MarketFilters(displayUnitType, hideUnAvailableItems, 0)
+                .Where(i => i.FatDets.Count != 0);
             var totalItems = await itemsQueryFilter.CountAsync();
 
-            // Items without FatDets are left out of the page. The rest are ranked by total FatQty
-            // sold, highest first.
+            // The items are ranked by total FatQty sold, highest first.
             var pagedIds = await itemsQueryFilter
                 .OrderByDescending(i => i.FatDets.Sum(fd => fd.FatQty) ?? 0)
                 .ThenBy(i => i.ItemId ?? 0)
                 .ThenBy(i => i.TypeId ?? 0)
                 .ThenBy(i => i.UnitId)
-                .Where(i => i.FatDets.Count != 0)
                 .Select(i => i.UnitId)
                 .Skip((pageNumber - 1) * pageSize)
                 .Take(pageSize)
