@@ -97,6 +97,9 @@ public class CartTests(ShopFixture shop) : IClassFixture<ShopFixture>
         var unknown = await guest.PostAsJsonAsync("/api/carts/can-add-item", new { unitId = 9999, quantity = 1 });
         Assert.Equal("Item not found.", (await unknown.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("message").GetString());
         Assert.Equal(HttpStatusCode.BadRequest, (await guest.PostAsJsonAsync("/api/carts", new { unitId = 1003, quantity = 53 })).StatusCode);
+        // Stock is counted in base units: 168 cans make 28 boxes of 6.
+        Assert.True((await Ok(await guest.PostAsJsonAsync("/api/carts/can-add-item", new { unitId = 1002, quantity = 28 }))).GetProperty("status").GetBoolean());
+        Assert.Equal(HttpStatusCode.BadRequest, (await guest.PostAsJsonAsync("/api/carts/can-add-item", new { unitId = 1002, quantity = 29 })).StatusCode);
 
         // Washing powder (type 105, 35 in stock) limited to 4 a customer.
         var details = await admin.PostAsJsonAsync("/api/items/1008/unit_details", new { maxQty = 4 });

@@ -479,8 +479,8 @@ public class ItemsRepository : IItemsRepository
         }
 
         var typeId = item.TypeId ?? 0;
-        // Unlike the listings, these quantities are not divided by UnitConvert, so the requested
-        // quantity is compared in the units these functions return.
+        // These functions count the type in base units; like the listings, the available
+        // quantity is converted to this unit before the requested quantity is compared.
         var qtyInStock = await _context.GetTotalQuantityInStock(typeId);
 
         var reservedApiQty = await _context.GetTotalApiReservedQuantity(typeId);
@@ -494,7 +494,7 @@ public class ItemsRepository : IItemsRepository
             reservedQty = await _outerContext.GetResideReserveQtyAsync(typeId);
         }
 
-        var availableQty = qtyInStock - reservedApiQty - reservedQty;
+        var availableQty = (qtyInStock - reservedApiQty - reservedQty) / item.UnitConvert;
 
         var diffQty = item.UnitDetails?.DiffQty ?? 0;
 
