@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in (stubs/SqlServer), its engine:
 // What the engine knows of one database beyond what SQLite keeps: the declared T-SQL type of
 // every column (SQLite only has storage classes), which column is the identity, and the T-SQL
 // text of views and scalar functions (inlined where they are used). Kept in two tables inside

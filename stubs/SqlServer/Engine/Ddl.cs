@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in (stubs/SqlServer), its engine:
 // CREATE TABLE / INDEX / VIEW / FUNCTION: the SQLite table (text and GUID columns NOCASE,
 // IDENTITY as INTEGER PRIMARY KEY AUTOINCREMENT, foreign keys with their actions) plus the
 // engine's own record of declared types and of view/function texts.

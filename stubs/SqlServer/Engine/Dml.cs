@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in (stubs/SqlServer), its engine:
 // INSERT, UPDATE, DELETE and EF's insert-only MERGE, with OUTPUT (as RETURNING).
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 

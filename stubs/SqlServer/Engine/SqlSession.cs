@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in (stubs/SqlServer), its engine:
 // One client connection: a SQLite connection on which each database it uses is ATTACHed under
 // its (lower-case) name, the current database, variables of the running batch, SET NOCOUNT,
 // and the transaction count. Runs batches statement by statement: control flow, SET, USE, DECLARE and

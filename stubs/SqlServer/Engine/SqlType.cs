@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in (stubs/SqlServer), its engine:
 // The T-SQL type of a column, variable or expression, SQL Server's type precedence, and the
 // conversion of values between the CLR (what the TDS front end sends and receives) and SQLite
 // storage (INTEGER, REAL, TEXT, BLOB).

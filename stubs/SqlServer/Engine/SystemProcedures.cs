@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in (stubs/SqlServer), its engine:
 // What only SQL Server itself does: the server catalog (sys.servers and its linked logins,
 // SQL Server Agent's msdb tables) and the system procedures that change it. The catalog is
 // plain T-SQL tables in the master database file, so SELECTs over them (joins included) go

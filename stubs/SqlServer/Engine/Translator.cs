@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in (stubs/SqlServer), its engine:
 // Turns one T-SQL statement (a ScriptDom tree) into SQLite SQL, working out the T-SQL type of
 // every expression on the way. Every table source gets a generated alias ("t1", "t2", ...) and
 // every column reference is emitted qualified with it, so inlined views and functions never
