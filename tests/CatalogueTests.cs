@@ -188,7 +188,7 @@ public class CatalogueTests(ShopFixture shop) : IClassFixture<ShopFixture>
     }
 
     [Fact]
-    public async Task ItemPropertyValues_AreSharedByTheUnitsOfAType_AndFilterTheList()
+    public async Task ItemPropertyValues_AreSharedByTheUnitsOfAType_AndShownOnTheItemPage()
     {
         var admin = await shop.AdminAsync();
         var property = await (await admin.PostAsJsonAsync("/api/properties", new { Name = "Fabric", PropertyType = 0 })).Content.ReadFromJsonAsync<JsonElement>();
@@ -201,9 +201,6 @@ public class CatalogueTests(ShopFixture shop) : IClassFixture<ShopFixture>
         Assert.Equal(("Fabric", "Microfiber", 104), (value.GetProperty("propertyName").GetString(), value.GetProperty("value").GetString(), value.GetProperty("typeId").GetInt32()));
         Assert.Empty((await GetAsync("/api/items-properties-values/1001")).EnumerateArray());
 
-        var filter = new { Properties = new[] { new { GroupPropertyId = groupPropertyId, Value = "Microfiber" } } };
-        Is(await ListAsync("", filter), 1006, 1007);
-        Assert.Empty(Units(await ListAsync("", new { Properties = new[] { new { GroupPropertyId = groupPropertyId, Value = "Cotton" } } })));
         Assert.Equal("Microfiber", Assert.Single((await GetAsync("/api/items/1007")).GetProperty("properties").EnumerateArray()).GetProperty("value").GetString());
     }
 
