@@ -147,30 +147,13 @@ public class ErpLinkTests(ShopFixture shop) : IClassFixture<ShopFixture>
     private async Task<int> PlaceOrderAsync(HttpClient admin)
     {
         (await admin.PostAsync("/api/settings/seed", null)).EnsureSuccessStatusCode();
-        var country = await PostAsync(admin, "/api/countries", new { countryName = "Egypt", countryCode = "EG" });
-        var state = await PostAsync(admin, "/api/states", new { countryId = country.GetProperty("countryId").GetInt32(), stateName = "Cairo", stateCode = "C" });
-        var city = await PostAsync(admin, "/api/cities", new { stateId = state.GetProperty("stateId").GetInt32(), cityName = "Nasr City" });
-        var cityId = city.GetProperty("cityId").GetInt32();
-        (await admin.PutAsJsonAsync("/api/shipping-prices", new { cityId, price = 30m })).EnsureSuccessStatusCode();
-
         var customer = await shop.CustomerAsync();
-        var address = await PostAsync(customer, "/api/address", new
-        {
-            countryId = country.GetProperty("countryId").GetInt32(), stateId = state.GetProperty("stateId").GetInt32(), cityId,
-            fullName = "Ahmed Hassan", phoneNumber = "01001234567", streetAddress = "1 Abbas El Akkad St",
-        });
-        await PostAsync(customer, "/api/carts", new { unitId = 1001, quantity = 2m });
-        var form = new MultipartFormDataContent { { new StringContent(address.GetProperty("addressId").GetInt32().ToString()), "OrderRequest.AddressId" } };
+        var address = await shop.NewAddressAsync(customer, shipping: 30m);
+        (await customer.PostAsJsonAsync("/api/carts", new { unitId = 1001, quantity = 2m })).EnsureSuccessStatusCode();
+        var form = new MultipartFormDataContent { { new StringContent(address.ToString()), "OrderRequest.AddressId" } };
         var order = await customer.PostAsync("/api/opers", form);
         Assert.True(order.IsSuccessStatusCode, await order.Content.ReadAsStringAsync());
         return (await order.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("operId").GetInt32();
-    }
-
-    private static async Task<JsonElement> PostAsync(HttpClient client, string url, object body)
-    {
-        var reply = await client.PostAsJsonAsync(url, body);
-        Assert.True(reply.IsSuccessStatusCode, $"{url}: {(int)reply.StatusCode} {await reply.Content.ReadAsStringAsync()}");
-        return await reply.Content.ReadFromJsonAsync<JsonElement>();
     }
 
     private static async Task<bool> PollAsync(Func<Task<bool>> done)

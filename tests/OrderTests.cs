@@ -214,22 +214,13 @@ public class OrderTests(ShopFixture shop) : IClassFixture<ShopFixture>
         (await admin.PostAsync("/api/settings/seed", null)).EnsureSuccessStatusCode();
         // Letters only, so a search for an order id never matches a name.
         tag ??= new string(Guid.NewGuid().ToString("N")[..8].Select(c => (char)('a' + c % 16)).ToArray());
-        var country = await PostIdAsync(admin, "/api/countries", new { countryName = "Egypt " + tag, countryCode = "EG" }, "countryId");
-        var state = await PostIdAsync(admin, "/api/states", new { countryId = country, stateName = "Cairo " + tag, stateCode = "C" }, "stateId");
-        var city = await PostIdAsync(admin, "/api/cities", new { stateId = state, cityName = "Nasr City" }, "cityId");
-        (await admin.PutAsJsonAsync("/api/shipping-prices", new { cityId = city, price = Shipping })).EnsureSuccessStatusCode();
-
         var name = $"{tag} {suffix}";
         var email = $"{tag}.{suffix}@example.com";
         var clientId = sample ? 1 : Convert.ToInt32(await shop.ScalarAsync("ShopApi",
             "INSERT INTO api2_clients (name, email, phone_number, password, is_email_verified, has_account_report, price_id, uuid) " +
             $"OUTPUT INSERTED.client_id VALUES (N'{name}', N'{email}', N'0100{tag}{suffix}', N'Pass#123', 1, 0, 1, N'{Guid.NewGuid()}')"));
         var customer = sample ? await shop.CustomerAsync() : await shop.CustomerAsync(email, "Pass#123");
-        var address = await PostIdAsync(customer, "/api/address", new
-        {
-            countryId = country, stateId = state, cityId = city, fullName = name, phoneNumber = "01001112223",
-            streetAddress = "5 Makram Ebeid St", isDefault = true
-        }, "addressId");
+        var address = await shop.NewAddressAsync(customer, Shipping, name);
         await FillCartAsync(customer);
         return (customer, clientId, address, name);
     }
@@ -255,13 +246,6 @@ public class OrderTests(ShopFixture shop) : IClassFixture<ShopFixture>
 
     private static async Task SetOuterDbAsync(HttpClient admin, string value) =>
         (await admin.PutAsJsonAsync("/api/settings/use_outer_db", new { settingValue = value })).EnsureSuccessStatusCode();
-
-    private static async Task<int> PostIdAsync(HttpClient client, string url, object body, string idName)
-    {
-        var reply = await client.PostAsJsonAsync(url, body);
-        Assert.True(reply.IsSuccessStatusCode, $"{url}: {reply.StatusCode} {await reply.Content.ReadAsStringAsync()}");
-        return (await reply.Content.ReadFromJsonAsync<JsonElement>()).GetProperty(idName).GetInt32();
-    }
 
     private static async Task<int> PlaceOrderAsync(HttpClient customer, int addressId, string notes = "", byte[]? image = null)
     {

@@ -96,7 +96,7 @@ public class PaymentTests(ShopFixture shop) : IClassFixture<ShopFixture>
         await ReadyToPayAsync(admin);
         await AddBankMethodAsync(admin, 2, "fawry");
         var customer = await shop.CustomerAsync();
-        var addressId = await NewAddressAsync(admin, customer, shipping: 15m);
+        var addressId = await shop.NewAddressAsync(customer, shipping: 15m);
         await FillCartAsync(customer);
 
         var created = await CreatePaymentAsync(customer, addressId);
@@ -127,7 +127,7 @@ public class PaymentTests(ShopFixture shop) : IClassFixture<ShopFixture>
         var admin = await shop.AdminAsync();
         await ReadyToPayAsync(admin);
         var customer = await shop.CustomerAsync();
-        var addressId = await NewAddressAsync(admin, customer, shipping: 10m);
+        var addressId = await shop.NewAddressAsync(customer, shipping: 10m);
         await customer.DeleteAsync("/api/carts/clear");
         await AssertRefusedAsync(customer, addressId, "Cart is empty.");
 
@@ -207,26 +207,5 @@ public class PaymentTests(ShopFixture shop) : IClassFixture<ShopFixture>
     {
         await customer.DeleteAsync("/api/carts/clear");
         (await customer.PostAsJsonAsync("/api/carts", new { unitId = 1003, quantity = 2 })).EnsureSuccessStatusCode();
-    }
-
-    // A fresh country, state and city with a shipping price, and an address of the customer there.
-    private static async Task<int> NewAddressAsync(HttpClient admin, HttpClient customer, decimal shipping)
-    {
-        var tag = Guid.NewGuid().ToString("N")[..6];
-        var countryId = await IdAsync(admin, "/api/countries", new { countryName = "C" + tag, countryCode = tag }, "countryId");
-        var stateId = await IdAsync(admin, "/api/states", new { countryId, stateName = "S" + tag, stateCode = tag }, "stateId");
-        var cityId = await IdAsync(admin, "/api/cities", new { stateId, cityName = "City" + tag }, "cityId");
-        (await admin.PutAsJsonAsync("/api/shipping-prices", new { cityId, price = shipping })).EnsureSuccessStatusCode();
-        return await IdAsync(customer, "/api/address", new
-        {
-            countryId, stateId, cityId, fullName = "Ahmed Hassan", phoneNumber = "01001234567", streetAddress = "1 Nile St",
-        }, "addressId");
-    }
-
-    private static async Task<int> IdAsync(HttpClient client, string url, object body, string name)
-    {
-        var reply = await client.PostAsJsonAsync(url, body);
-        Assert.True(reply.IsSuccessStatusCode, $"{url}: {(int)reply.StatusCode} {await reply.Content.ReadAsStringAsync()}");
-        return (await reply.Content.ReadFromJsonAsync<JsonElement>()).GetProperty(name).GetInt32();
     }
 }

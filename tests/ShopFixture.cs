@@ -98,6 +98,28 @@ public sealed class ShopFixture : IDisposable
         return CreateClient(body.GetProperty("authToken").GetString()!);
     }
 
+    /// <summary>Posts a new row and returns the id the reply names.</summary>
+    public static async Task<int> PostIdAsync(HttpClient client, string url, object body, string idName)
+    {
+        var reply = await client.PostAsJsonAsync(url, body);
+        Assert.True(reply.IsSuccessStatusCode, $"{url}: {(int)reply.StatusCode} {await reply.Content.ReadAsStringAsync()}");
+        return (await reply.Content.ReadFromJsonAsync<JsonElement>()).GetProperty(idName).GetInt32();
+    }
+
+    /// <summary>An address of the customer in a new country, state and city with this shipping price.</summary>
+    public async Task<int> NewAddressAsync(HttpClient customer, decimal shipping, string fullName = "Ahmed Hassan")
+    {
+        var admin = await AdminAsync();
+        var countryId = await PostIdAsync(admin, "/api/countries", new { countryName = "Egypt", countryCode = "EG" }, "countryId");
+        var stateId = await PostIdAsync(admin, "/api/states", new { countryId, stateName = "Cairo", stateCode = "C" }, "stateId");
+        var cityId = await PostIdAsync(admin, "/api/cities", new { stateId, cityName = "Nasr City" }, "cityId");
+        (await admin.PutAsJsonAsync("/api/shipping-prices", new { cityId, price = shipping })).EnsureSuccessStatusCode();
+        return await PostIdAsync(customer, "/api/address", new
+        {
+            countryId, stateId, cityId, fullName, phoneNumber = "01001234567", streetAddress = "5 Makram Ebeid St", isDefault = true,
+        }, "addressId");
+    }
+
     /// <summary>Runs T-SQL on one of the stand-in's databases, returning the first column of the first row.</summary>
     public async Task<object?> ScalarAsync(string database, string sql)
     {
