@@ -22,6 +22,8 @@ public class CartTests(ShopFixture shop) : IClassFixture<ShopFixture>
         Assert.Equal(27m, cola.GetProperty("netValue").GetDecimal());
         Assert.Equal(30.78m, cola.GetProperty("netValueWithTax").GetDecimal());
         var juice = await Ok(await customer.PostAsJsonAsync("/api/carts", new { unitId = 1003, quantity = 2 }));
+        // The item page counts this unit's quantity in the cart only.
+        Assert.Equal(2m, (await Ok(await customer.GetAsync("/api/items/1003"))).GetProperty("quantityInCart").GetDecimal());
 
         var cart = await Ok(await customer.GetAsync("/api/carts"));
         Assert.Equal(2, cart.GetProperty("carts").GetArrayLength());
@@ -41,8 +43,14 @@ public class CartTests(ShopFixture shop) : IClassFixture<ShopFixture>
         Assert.Equal(HttpStatusCode.BadRequest, (await customer.PutAsJsonAsync($"/api/carts/{juiceId}", new { quantity = 53 })).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await customer.PutAsJsonAsync($"/api/carts/{juiceId}", new { quantity = 0 })).StatusCode);
 
+        // Another user can neither change nor remove the line.
+        var guest = await shop.GuestAsync();
+        Assert.Equal(HttpStatusCode.BadRequest, (await guest.PutAsJsonAsync($"/api/carts/{juiceId}", new { quantity = 1 })).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await guest.DeleteAsync($"/api/carts/{juiceId}")).StatusCode);
+
         var removed = await Ok(await customer.DeleteAsync($"/api/carts/{juiceId}"));
         Assert.Equal(1003, removed.GetProperty("unitId").GetInt32());
+        Assert.Equal(4m, removed.GetProperty("quantity").GetDecimal());
         Assert.Equal(HttpStatusCode.NotFound, (await customer.DeleteAsync($"/api/carts/{juiceId}")).StatusCode);
         cart = await Ok(await customer.GetAsync("/api/carts"));
         Assert.Equal(30.78m, cart.GetProperty("totalNetWithTax").GetDecimal());
@@ -51,6 +59,22 @@ public class CartTests(ShopFixture shop) : IClassFixture<ShopFixture>
         cart = await Ok(await customer.GetAsync("/api/carts"));
         Assert.Equal(0, cart.GetProperty("carts").GetArrayLength());
         Assert.Equal(0m, cart.GetProperty("totalNetWithTax").GetDecimal());
+
+        // Each line takes the offer that holds its type: with the first offer ended, a second
+        // running one gives the juice 20% off and the cola nothing.
+        await shop.ScalarAsync("ShopApi", "UPDATE api_offers SET int_over_end_date = 20200101 WHERE gen_file_id = 1; " +
+            "INSERT INTO api_offers (gen_file_id, int_over_start_date, int_over_end_date) VALUES (2, 20200101, 20991231); " +
+            "INSERT INTO api_offers_dets (id, type_mover_id, type_id, over_per) VALUES (2, 2, 102, 20)");
+        try
+        {
+            Assert.Equal(20m, (await Ok(await customer.PostAsJsonAsync("/api/carts", new { unitId = 1003, quantity = 1 }))).GetProperty("discountPer").GetDecimal());
+            Assert.Equal(0m, (await Ok(await customer.PostAsJsonAsync("/api/carts", new { unitId = 1001, quantity = 1 }))).GetProperty("discountPer").GetDecimal());
+        }
+        finally
+        {
+            await shop.ScalarAsync("ShopApi", "DELETE FROM api_offers_dets WHERE id = 2; DELETE FROM api_offers WHERE gen_file_id = 2; " +
+                "UPDATE api_offers SET int_over_end_date = 20351231 WHERE gen_file_id = 1");
+        }
     }
 
     [Fact]
@@ -135,6 +159,7 @@ public class CartTests(ShopFixture shop) : IClassFixture<ShopFixture>
         Assert.Equal("Cola Can 330 ml", list.EnumerateArray().First(w => w.GetProperty("unitId").GetInt32() == 1001).GetProperty("item").GetProperty("itemName").GetString());
 
         var juiceId = juice.GetProperty("wishlistId").GetInt32();
+        Assert.Equal(HttpStatusCode.NotFound, (await (await shop.GuestAsync()).DeleteAsync($"/api/wishlists/{juiceId}")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await guest.DeleteAsync($"/api/wishlists/{juiceId}")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await guest.DeleteAsync($"/api/wishlists/{juiceId}")).StatusCode);
         Assert.Equal(1, (await Ok(await guest.GetAsync("/api/wishlists"))).GetArrayLength());

@@ -91,7 +91,7 @@ public class OrderTests(ShopFixture shop) : IClassFixture<ShopFixture>
     [Fact]
     public async Task CustomerOrders_ArePagedFilteredAndSearched_AndCancelledWithOrWithoutRestoringTheCart()
     {
-        var (customer, _, addressId, _) = await CustomerWithCartAsync();
+        var (customer, clientId, addressId, _) = await CustomerWithCartAsync();
         var first = await PlaceOrderAsync(customer, addressId);
         await FillCartAsync(customer);
         var second = await PlaceOrderAsync(customer, addressId);
@@ -101,6 +101,10 @@ public class OrderTests(ShopFixture shop) : IClassFixture<ShopFixture>
         var ahmedOrders = await ahmed.GetFromJsonAsync<JsonElement>("/api/opers");
         Assert.Equal([ahmedOrder], OperIds(ahmedOrders));
         Assert.Equal(5001, ahmedOrders.GetProperty("items")[0].GetProperty("basicAccId").GetInt32());
+        // Another customer's order can be neither read nor cancelled.
+        Assert.Equal(HttpStatusCode.NotFound, (await customer.GetAsync($"/api/opers/{ahmedOrder}")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await customer.DeleteAsync($"/api/opers/{ahmedOrder}")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await ahmed.GetAsync($"/api/opers/{ahmedOrder}")).StatusCode);
 
         // Only the customer's own orders, paged in either direction, by state and by order id.
         var page = await customer.GetFromJsonAsync<JsonElement>("/api/opers?pageSize=1&pageNumber=2");
@@ -129,6 +133,14 @@ public class OrderTests(ShopFixture shop) : IClassFixture<ShopFixture>
         var saved = await PlaceOrderAsync(customer, addressId);
         await MarkSavedAsync(saved);
         Assert.Equal(HttpStatusCode.BadRequest, (await customer.DeleteAsync($"/api/opers/{saved}")).StatusCode);
+
+        // Items go back only to the order's client: with none left, the order is kept.
+        await FillCartAsync(customer);
+        var orphan = await PlaceOrderAsync(customer, addressId);
+        await shop.ScalarAsync("ShopApi", $"UPDATE api2_clients SET uuid = N'{Guid.NewGuid()}' WHERE client_id = {clientId}");
+        var admin = await shop.AdminAsync();
+        Assert.Equal(HttpStatusCode.BadRequest, (await admin.DeleteAsync($"/api/opers/{orphan}?restoreItemsToCart=true")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync($"/api/opers/{orphan}")).StatusCode);
     }
 
     [Fact]

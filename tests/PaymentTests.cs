@@ -94,6 +94,8 @@ public class PaymentTests(ShopFixture shop) : IClassFixture<ShopFixture>
     {
         var admin = await shop.AdminAsync();
         await ReadyToPayAsync(admin);
+        // An order paid through a bank needs no cash on delivery.
+        await SetOptionsAsync(admin, online: true, AllMethods, cashOnDelivery: false);
         await AddBankMethodAsync(admin, 2, "fawry");
         var customer = await shop.CustomerAsync();
         var addressId = await shop.NewAddressAsync(customer, shipping: 15m);
@@ -182,8 +184,8 @@ public class PaymentTests(ShopFixture shop) : IClassFixture<ShopFixture>
         return shop.CreateClient().SendAsync(request);
     }
 
-    // Test-mode Kashier keys, online payment and cash on delivery on (the order after a payment
-    // needs it), every method allowed, and the default settings.
+    // Test-mode Kashier keys, online payment and cash on delivery on, every method allowed, and
+    // the default settings.
     private async Task ReadyToPayAsync(HttpClient admin)
     {
         (await admin.PutAsJsonAsync("/api/payment-settings", new
@@ -194,10 +196,10 @@ public class PaymentTests(ShopFixture shop) : IClassFixture<ShopFixture>
         (await admin.PostAsync("/api/settings/seed", null)).EnsureSuccessStatusCode();
     }
 
-    private static async Task SetOptionsAsync(HttpClient admin, bool online, string[] methods) =>
+    private static async Task SetOptionsAsync(HttpClient admin, bool online, string[] methods, bool cashOnDelivery = true) =>
         (await admin.PostAsJsonAsync("/api/payment-options/update", new
         {
-            isCashOnDeliveryEnabled = true, isOnlinePaymentEnabled = online, allowedOnlinePaymentMethods = methods,
+            isCashOnDeliveryEnabled = cashOnDelivery, isOnlinePaymentEnabled = online, allowedOnlinePaymentMethods = methods,
         })).EnsureSuccessStatusCode();
 
     private static Task<HttpResponseMessage> AddBankMethodAsync(HttpClient admin, int bankId, string code) =>

@@ -126,10 +126,29 @@ namespace api.Controllers
                 return BadRequest(new { Code = 1, Error = "Invalid quantity." });
             }
 
+            string? userIdentifier =
+                User.FindFirst(System.Security.Claims.ClaimTypes.NameIdentifier)?.Value;
+            string? role =
+                User.FindFirst(System.Security.Claims.ClaimTypes.Role)?.Value;
+
+            int? clientId = null;
+            string? sessionId = null;
+
+            if (role == "Customer")
+            {
+                clientId = int.Parse(userIdentifier);
+            }
+            else if (role == "Guest")
+            {
+                sessionId = userIdentifier;
+            }
+
             decimal quantity = updateCartDto.Quantity;
             var updatedCartItem = await _cartsRepository.UpdateCartItemQuantityAsync(
                 cartId,
-                quantity
+                quantity,
+                clientId,
+                sessionId
             );
             if (updatedCartItem == null)
             {
@@ -168,7 +187,24 @@ namespace api.Controllers
         [HttpDelete("{cartId}")]
         public async Task<IActionResult> RemoveCartItem(int cartId)
         {
-            var deleteCartItem = await _cartsRepository.RemoveCartItem(cartId);
+            string? userIdentifier =
+                User.FindFirst(System.Security.Claims.ClaimTypes.NameIdentifier)?.Value;
+            string? role =
+                User.FindFirst(System.Security.Claims.ClaimTypes.Role)?.Value;
+
+            int? clientId = null;
+            string? sessionId = null;
+
+            if (role == "Customer")
+            {
+                clientId = int.Parse(userIdentifier);
+            }
+            else if (role == "Guest")
+            {
+                sessionId = userIdentifier;
+            }
+
+            var deleteCartItem = await _cartsRepository.RemoveCartItem(cartId, clientId, sessionId);
             if (deleteCartItem == null)
             {
                 return NotFound("Cart item not found.");

@@ -36,7 +36,11 @@ namespace api.Controllers
         [HttpGet("{operId:int}")]
         public async Task<IActionResult> GetOper([FromRoute] int operId)
         {
-            var result = await _opersRepository.GetOperAsync(operId);
+            int? clientId = null;
+            if (User.FindFirstValue(ClaimTypes.Role) == "Customer")
+                clientId = int.Parse(User.FindFirstValue(ClaimTypes.NameIdentifier));
+
+            var result = await _opersRepository.GetOperAsync(operId, clientId);
 
             if (result == null)
                 return NotFound();
@@ -73,7 +77,11 @@ namespace api.Controllers
         [HttpDelete("{operId:int}")]
         public async Task<IActionResult> CancleOrder([FromRoute] int operId, [FromQuery] bool? restoreItemsToCart)
         {
-            var results = await _opersRepository.CancleOrderAsync(operId, restoreItemsToCart);
+            int? clientId = null;
+            if (User.FindFirstValue(ClaimTypes.Role) == "Customer")
+                clientId = int.Parse(User.FindFirstValue(ClaimTypes.NameIdentifier));
+
+            var results = await _opersRepository.CancleOrderAsync(operId, restoreItemsToCart, clientId);
             if (results.Status == 404)
                 return NotFound(results);
 

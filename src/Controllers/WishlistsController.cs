@@ -90,7 +90,22 @@ public class WishlistsController : ControllerBase
     [HttpDelete("{wishlistId}")]
     public async Task<IActionResult> RemoveWishlistItem(int wishlistId)
     {
-        var wishlist = await _wishlistsRepository.RemoveWishlistItem(wishlistId);
+        var claimsValue = User.FindFirst("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier")?.Value;
+        var role = User.FindFirst("http://schemas.microsoft.com/ws/2008/06/identity/claims/role")?.Value;
+
+        int? clientId = null;
+        string? sessionId = null;
+
+        if (role == "Customer")
+        {
+            clientId = int.Parse(claimsValue);
+        }
+        else if (role == "Guest")
+        {
+            sessionId = claimsValue;
+        }
+
+        var wishlist = await _wishlistsRepository.RemoveWishlistItem(wishlistId, clientId, sessionId);
         if (wishlist is null)
         {
             return NotFound("Wishlist item not found.");

@@ -9,5 +9,5 @@ public partial interface IWishlistsRepository
     /// </summary>
     Task<List<WishlistDto>> GetClientWishlistItemsAsync(int? clientId = null, string? sessionId = null);
     Task<Models.Wishlist> AddWishlistItem(Models.Wishlist wishlist);
-    Task<Models.Wishlist?> RemoveWishlistItem(int wishlistId);
+    Task<Models.Wishlist?> RemoveWishlistItem(int wishlistId, int? clientId = null, string? sessionId = null);
 }

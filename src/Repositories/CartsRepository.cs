@@ -173,11 +173,13 @@ public class CartsRepository : ICartsRepository
         }; // not in stock
     }
 
-    public async Task<UpdateCartResponse> UpdateCartItemQuantityAsync(int cartId, decimal quantity)
+    public async Task<UpdateCartResponse> UpdateCartItemQuantityAsync(int cartId, decimal quantity, int? clientId = null, string? sessionId = null)
     {
 
-        // getting the cart item
+        // getting the cart item of this owner
         var existingCartItem = await _context.Carts
+            .AsQueryable()
+            .FilterByClientOrSession(clientId, sessionId)
             .Include(c => c.Item)
                 .ThenInclude(i => i.UnitDetails)
             .FirstOrDefaultAsync(c => c.CartId == cartId);
@@ -233,9 +235,11 @@ public class CartsRepository : ICartsRepository
     }
 
 
-    public async Task<DeleteCartDto> RemoveCartItem(int cartId)
+    public async Task<DeleteCartDto> RemoveCartItem(int cartId, int? clientId = null, string? sessionId = null)
     {
         var cartItem = await _context.Carts
+                .AsQueryable()
+                .FilterByClientOrSession(clientId, sessionId)
                 .FirstOrDefaultAsync(c => c.CartId == cartId);
 
         if (cartItem == null)

@@ -7,7 +7,7 @@ namespace api.Repositories
     public interface IOpersRepository
     {
         Task<PaginatedOpersDto> GetOpersAsync(OperFileters operFileters);
-        Task<OperDto?> GetOperAsync(int operId);
+        Task<OperDto?> GetOperAsync(int operId, int? clientId = null);
         /// <summary>
         /// The bank id and image are both optional and default to null.
         /// </summary>
@@ -15,6 +15,6 @@ namespace api.Repositories
         /// <summary>
         /// The restoreItemsToCart flag is nullable, allowing a third state besides yes and no.
         /// </summary>
-        Task<DeleteOperResponse> CancleOrderAsync(int operId, bool? restoreItemsToCart);
+        Task<DeleteOperResponse> CancleOrderAsync(int operId, bool? restoreItemsToCart, int? clientId = null);
     }
 }

@@ -64,8 +64,9 @@ namespace api.Repositories
         {
             int now = DateTimeHelper.ToIntFromDate(DateTime.UtcNow);
 
+            // The offer is the one that holds this type's line.
             var offer = await _context.Offers
-                .FirstOrDefaultAsync();
+                .FirstOrDefaultAsync(o => o.OfferDets.Any(od => od.TypeId == typeId));
             
             var offerIsValid = offer != null &&
                          (!offer.IntOverStartDate.HasValue || offer.IntOverStartDate.Value <= now) &&
@@ -75,7 +76,7 @@ namespace api.Repositories
                 return null;
 
             var offerDet = await _context.OfferDets
-                        .Where(od => od.TypeId == typeId)
+                        .Where(od => od.TypeId == typeId && od.TypeMoverId == offer.GenFileId)
                         .FirstOrDefaultAsync();
 
             return offerDet?.OverPer;

@@ -122,13 +122,13 @@ namespace api.Repositories
 
             return new PaginatedOpersDto(operFileters.PageNumber, operFileters.PageSize, totalOrdersCount, operDtos, countOrdersReadyCount, countOrdersRejected, countOrdersUnderReview);
         }
-        public async Task<OperDto?> GetOperAsync(int operId)
+        public async Task<OperDto?> GetOperAsync(int operId, int? clientId = null)
         {
             var oper = await _context.OperHeads
                     .Include(o => o.FatDets).ThenInclude(f => f.Item)
                     .FirstOrDefaultAsync(o => o.OperId == operId);
 
-            if (oper == null) { return null; }
+            if (oper == null || !await IsClientOperAsync(oper, clientId)) { return null; }
 
             var useOuterDb = await _settingService.GetBoolAsync("use_outer_db");
             if (useOuterDb == true)
@@ -150,7 +150,8 @@ namespace api.Repositories
 
             var paymentOptions = await _paymentOptionsRepo.GetPaymentOptionsAsync();
 
-            if (paymentOptions.IsCashOnDeliveryEnabled == false)
+            // An order paid through a bank is not cash on delivery.
+            if (bankId == null && paymentOptions.IsCashOnDeliveryEnabled == false)
                 return new CreateOperResult { Success = false, ErrorMessage = "Cash On Delivery Is Not Enabled" };
 
             var user = await _userService.GetWebUser();
@@ -304,6 +305,8 @@ namespace api.Repositories
                 OrderState = (byte)0
             };
 
+            // The head, its lines and the emptied cart are saved together, or none of them.
+            await using var transaction = await _context.Database.BeginTransactionAsync();
             await _context.OperHeads.AddAsync(orderHeader);
             await _context.SaveChangesAsync();
 
@@ -324,10 +327,11 @@ namespace api.Repositories
             await _context.FatDets.AddRangeAsync(fatDets);
             _context.Carts.RemoveRange(cartItems);
             await _context.SaveChangesAsync();
+            await transaction.CommitAsync();
 
             return new CreateOperResult { Success = true, Oper = orderHeader };
         }
-        public async Task<DeleteOperResponse> CancleOrderAsync(int operId, bool? restoreItemsToCart)
+        public async Task<DeleteOperResponse> CancleOrderAsync(int operId, bool? restoreItemsToCart, int? clientId = null)
         {
             var operHead = await _context.OperHeads.FirstOrDefaultAsync(o => o.OperId == operId);
 
@@ -337,7 +341,7 @@ namespace api.Repositories
                 fatDets = await _context.FatDets.Where(f => f.OperId == operId).ToListAsync();
             }
 
-            if (operHead == null)
+            if (operHead == null || !await IsClientOperAsync(operHead, clientId))
             {
                 return new DeleteOperResponse
                 {
@@ -355,15 +359,25 @@ namespace api.Repositories
                 };
             }
 
+            // The items go back to the cart of the order's client, so without one the order stays.
+            var client = restoreItemsToCart != true ? null : await _context.ClientInfos.FirstOrDefaultAsync(client =>
+                    (client.AccId != null && operHead.BasicAccId == client.AccId) ||
+                    (client.Uuid != null && operHead.AccUuid == client.Uuid));
+            if (restoreItemsToCart == true && client == null)
+            {
+                return new DeleteOperResponse
+                {
+                    Status = StatusCodes.Status400BadRequest,
+                    Message = "Client not found."
+                };
+            }
+
             _context.OperHeads.Remove(operHead);
             await _context.SaveChangesAsync();
 
             string message = "";
             if (restoreItemsToCart == true)
             {
-                var client = await _context.ClientInfos.FirstOrDefaultAsync(client =>
-                        (client.AccId != null && operHead.BasicAccId == client.AccId) ||
-                        (client.Uuid != null && operHead.AccUuid == client.Uuid));
                 List<Cart> cart = new List<Cart>();
                 foreach (var fatDet in fatDets)
                 {
@@ -386,6 +400,13 @@ namespace api.Repositories
                 Message = $"Order cancelled successfully." + message
             };
 
+        }
+
+        // A customer's own orders are those of the client's account or uuid, as in GetOpersAsync.
+        private async Task<bool> IsClientOperAsync(OperHead operHead, int? clientId)
+        {
+            return clientId == null || await _context.ClientInfos.AnyAsync(c => c.ClientId == clientId &&
+                (c.AccId != null && operHead.BasicAccId == c.AccId || c.Uuid != null && operHead.AccUuid == c.Uuid));
         }
 
         private async Task UpdateOperDto(OperHead operHead)

@@ -27,7 +27,8 @@ namespace api.Services
             var totalValueWithDisc = listReceiptItemValue.Sum(c => c.ValueWithDisc);
             var addPer = totalValueWithDisc != 0 ? (receipt.AddValue * 100) / totalValueWithDisc : 0;
             var receiptDiscountValue = (totalValueWithDisc * receipt.DiscountPer) / 100;
-            var ratio = totalValue != 0 ? (receipt.AddValue - receiptDiscountValue) / totalValue : 0;
+            // A percent of the discounted total, as ApplyRatios takes it.
+            var ratio = totalValueWithDisc != 0 ? (receipt.AddValue - receiptDiscountValue) * 100 / totalValueWithDisc : 0;
             receiptDetailsValues.Ratio = ratio;
 
             // Calculate the total values altogether
