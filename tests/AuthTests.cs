@@ -63,7 +63,10 @@ public class AuthTests(ShopFixture shop) : IClassFixture<ShopFixture>
             var register = await api.PostAsJsonAsync("/api/auth/register", new { name = "Omar", phoneNumber = "+2" + phone, password = "Pass#1" });
             Assert.Equal(0, (await Json(register)).GetProperty("status").GetInt32());
             var sms = shop.Sms.Messages.Last(m => m.Mobile == phone);
-            Assert.Equal("SHOP", sms.Sender);
+            Assert.Equal("Shop & Co+1", sms.Sender);
+            // The email of a verified account can't be taken by a new phone.
+            var taken = await api.PostAsJsonAsync("/api/auth/register", new { name = "Twin", email = "ahmed@example.com", phoneNumber = NewPhone(), password = "Pass#1" });
+            Assert.Equal(1, (await Json(taken)).GetProperty("status").GetInt32());
 
             var verified = await Verify(api, new { phoneNumber = phone, verificationCode = Code(sms.Text) });
             Assert.Equal(HttpStatusCode.OK, verified.StatusCode);
@@ -82,7 +85,9 @@ public class AuthTests(ShopFixture shop) : IClassFixture<ShopFixture>
         var api = shop.CreateClient();
         var byEmail = await api.PostAsJsonAsync("/api/auth/login", new { email = "ahmed@example.com", password = "Pass#123" });
         Assert.Equal(HttpStatusCode.OK, byEmail.StatusCode);
-        Assert.Equal(1, (await Json(byEmail)).GetProperty("user").GetProperty("clientId").GetInt32());
+        var user = (await Json(byEmail)).GetProperty("user");
+        Assert.Equal(1, user.GetProperty("clientId").GetInt32());
+        Assert.False(user.TryGetProperty("password", out _));
         var byPhone = await api.PostAsJsonAsync("/api/auth/login", new { phoneNumber = "+201001234567", password = "Pass#123" });
         Assert.Equal(HttpStatusCode.OK, byPhone.StatusCode);
 
@@ -183,7 +188,8 @@ public class AuthTests(ShopFixture shop) : IClassFixture<ShopFixture>
         var admin = await shop.AdminAsync();
         var put = await admin.PutAsJsonAsync("/api/sms-settings", new { username = "u2", password = "p2", senderId = "S2", useSmsVerification = false });
         Assert.Equal(HttpStatusCode.OK, put.StatusCode);
-        var read = await shop.CreateClient().GetFromJsonAsync<JsonElement>("/api/sms-settings");
+        Assert.Equal(HttpStatusCode.Unauthorized, (await shop.CreateClient().GetAsync("/api/sms-settings")).StatusCode);
+        var read = await admin.GetFromJsonAsync<JsonElement>("/api/sms-settings");
         Assert.Equal("u2", read.GetProperty("username").GetString());
         Assert.Equal("S2", read.GetProperty("senderId").GetString());
 
@@ -199,7 +205,7 @@ public class AuthTests(ShopFixture shop) : IClassFixture<ShopFixture>
     private static Task<HttpResponseMessage> Verify(HttpClient api, object body) => api.PostAsJsonAsync("/api/auth/verify-account", body);
 
     private static Task SetSmsAsync(HttpClient admin, bool on) =>
-        admin.PutAsJsonAsync("/api/sms-settings", new { username = "shop", password = "secret", senderId = "SHOP", useSmsVerification = on });
+        admin.PutAsJsonAsync("/api/sms-settings", new { username = "shop", password = "secret", senderId = "Shop & Co+1", useSmsVerification = on });
 
     /// <summary>Registers and verifies a new customer by email, with password Pass#1.</summary>
     private async Task<string> NewCustomerAsync()

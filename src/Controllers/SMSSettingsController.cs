@@ -19,6 +19,7 @@ public class SMSSettingsController : ControllerBase
     }
 
     [HttpGet]
+    [Authorize(Policy = "AdminOnly")]
     public async Task<IActionResult> GetSettings()
     {
         var settings = await _repo.GetSMSSettingsAsync();

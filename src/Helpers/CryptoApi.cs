@@ -23,7 +23,7 @@ namespace api.Helpers
             _CryptoProvider.Padding = PaddingMode.PKCS7;
 
             var encryptor = _CryptoProvider.CreateEncryptor();
-            byte[] input = Encoding.ASCII.GetBytes(sIn);
+            byte[] input = Encoding.UTF8.GetBytes(sIn);
             byte[] result = encryptor.TransformFinalBlock(input, 0, input.Length);
 
             return Convert.ToBase64String(result);
@@ -47,7 +47,7 @@ namespace api.Helpers
             byte[] input = Convert.FromBase64String(sOut);
             byte[] result = decryptor.TransformFinalBlock(input, 0, input.Length);
 
-            return Encoding.ASCII.GetString(result);
+            return Encoding.UTF8.GetString(result);
         }
 
 

@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace api.Models;
 
 /// <summary>
@@ -17,8 +19,9 @@ public class ClientInfo
     /// </summary>
     public byte PayByCashOnly { get; set; }
     /// <summary>
-    /// Password is serialized with the rest of the record wherever this type is returned.
+    /// Password is left out wherever this record is returned.
     /// </summary>
+    [JsonIgnore]
     public string Password { get; set; } = string.Empty;
     public int PriceId { get; set; }
     public string Uuid { get; set; }

@@ -79,7 +79,9 @@ public class AuthRepository : IAuthRepository
         // check if client exists
         var existing = await _context.Clients.FirstOrDefaultAsync(c => c.Email == mainId || c.PhoneNumber == mainId);
 
-        if (existing != null && existing.IsEmailVerified)
+        // An email given beside the phone must not belong to another verified account either.
+        if (existing != null && existing.IsEmailVerified
+            || !string.IsNullOrWhiteSpace(email) && await _context.Clients.AnyAsync(c => c.Email == email && c.IsEmailVerified))
         {
             return new RegisterResponseDto
             {

@@ -27,11 +27,10 @@ namespace api.Services
             {
                 return false;
             }
-            // Every value travels in the query string with an empty body; only the message is
-            // URL-encoded.
+            // Every value travels URL-encoded in the query string with an empty body.
             // The gateway address is the SmsMisr:BaseUrl setting, by default the public one.
             var url = $"{_configuration["SmsMisr:BaseUrl"] ?? SMSConstants.BaseUrl}?environment=1" +
-            $"&username={smsSettings.Username}&password={smsSettings.Password}&sender={smsSettings.SenderId}&mobile={toPhoneNumber}&language=1" +
+            $"&username={WebUtility.UrlEncode(smsSettings.Username)}&password={WebUtility.UrlEncode(smsSettings.Password)}&sender={WebUtility.UrlEncode(smsSettings.SenderId)}&mobile={WebUtility.UrlEncode(toPhoneNumber)}&language=1" +
             $"&message={WebUtility.UrlEncode(message)}";
             var response = await _httpClient.PostAsync(url, null);
             // Success means only a 2xx status; the response body is not read.
