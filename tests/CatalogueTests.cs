@@ -248,6 +248,15 @@ public class CatalogueTests(ShopFixture shop) : IClassFixture<ShopFixture>
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/api/dashboard/check-api-pass?apiPass=Admin%232025")).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("/api/dashboard/check-api-pass")).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/api/price-classes")).StatusCode);
+        // A pass with letters beyond ASCII matches only itself.
+        var stored = await shop.ScalarAsync("ShopApi", "SELECT api_pass FROM api_constants");
+        await shop.ScalarAsync("ShopApi", $"UPDATE api_constants SET api_pass = N'{api.Helpers.CryptoApi.EncryptTripleDES(" Süd#2026")}'");
+        try
+        {
+            Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"/api/dashboard/check-api-pass?apiPass={Uri.EscapeDataString("Süd#2026")}")).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync($"/api/dashboard/check-api-pass?apiPass={Uri.EscapeDataString("Söd#2026")}")).StatusCode);
+        }
+        finally { await shop.ScalarAsync("ShopApi", $"UPDATE api_constants SET api_pass = N'{stored}'"); }
         // A customer token is not an admin token.
         Assert.Equal(HttpStatusCode.Unauthorized, (await (await shop.CustomerAsync()).GetAsync("/api/price-classes")).StatusCode);
     }

@@ -216,11 +216,14 @@ public class UpkeepTests(ShopFixture shop) : IClassFixture<ShopFixture>
     public async Task StoppedStore_DropsOutOfAvailableQuantities()
     {
         var anon = shop.CreateClient();
+        var admin = await shop.AdminAsync();
         var stores = await GetJson(anon, "/api/stors");
         Assert.Equal(["Main store", "Branch store"], stores.EnumerateArray().Select(s => s.GetProperty("storName").GetString()));
 
         Assert.Equal(168m, await Quantity(anon, 1001));
-        var stopped = await Ok(anon.PostAsJsonAsync("/api/stors/2", new { isStopped = true }));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await anon.PostAsJsonAsync("/api/stors/2", new { isStopped = true })).StatusCode);
+        Assert.Equal(168m, await Quantity(anon, 1001));
+        var stopped = await Ok(admin.PostAsJsonAsync("/api/stors/2", new { isStopped = true }));
         try
         {
             Assert.True(stopped.GetProperty("storDetails").GetProperty("isStopped").GetBoolean());
@@ -229,10 +232,10 @@ public class UpkeepTests(ShopFixture shop) : IClassFixture<ShopFixture>
         }
         finally
         {
-            await Ok(anon.PostAsJsonAsync("/api/stors/2", new { isStopped = false }));
+            await Ok(admin.PostAsJsonAsync("/api/stors/2", new { isStopped = false }));
         }
         Assert.Equal(168m, await Quantity(anon, 1001));
-        Assert.Equal(HttpStatusCode.NotFound, (await anon.PostAsJsonAsync("/api/stors/99", new { isStopped = true })).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await admin.PostAsJsonAsync("/api/stors/99", new { isStopped = true })).StatusCode);
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using api.Dtos.Stor;
 using api.Interfaces;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 
 namespace api.Controllers;
@@ -24,6 +25,7 @@ public class StorsController : ControllerBase
     }
 
     [HttpPost("{storId}")]
+    [Authorize(Policy = "AdminOnly")]
     public async Task<IActionResult> UpdatetStorDetails([FromRoute] int storId, [FromBody] UpdateStorDetails updateStorDetails)
     {
         var result = await _storsRepository.UpdateStorDetails(storId, updateStorDetails.IsStopped);    

@@ -23,9 +23,8 @@ namespace api.Repositories
             // skips 10 rows.
             var count = await colorsQuery.CountAsync();
 
-            // No ordering is applied, so which colours fall on which page depends on the order the
-            // database returns them in.
-            var colorsList = await colorsQuery.Skip(pagedRequestDto.PageSize * (pagedRequestDto.PageNumber - 1))
+            // Ordered by id, so each colour falls on one page only.
+            var colorsList = await colorsQuery.OrderBy(c => c.ColorId).Skip(pagedRequestDto.PageSize * (pagedRequestDto.PageNumber - 1))
                                 .Take(pagedRequestDto.PageSize).ToListAsync();
 
             return new PaginatedList<Color>(pagedRequestDto.PageNumber, pagedRequestDto.PageSize, count, [.. colorsList]);

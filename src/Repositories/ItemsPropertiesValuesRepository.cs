@@ -78,12 +78,12 @@ namespace api.Repositories
             if (itemPropertyValue != null)
             {
                 itemPropertyValue.Value = value;
-                // Only the foreign key is changed; the Option already loaded on this object may
-                // still point to the previous option.
                 itemPropertyValue.OptionId = optionId;
 
                 // The entity is tracked from the query, so no Update call is needed before saving.
                 await _context.SaveChangesAsync();
+                // The option is loaded again so it is the one the new foreign key names.
+                await _context.Entry(itemPropertyValue).Reference(v => v.Option).LoadAsync();
             }
 
             return itemPropertyValue;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.EntityFrameworkCore;
 using api.Data;
 using api.Dtos;
@@ -72,10 +73,10 @@ public class ItemsRepository : IItemsRepository
             whereConditions.Add($"i.item_id = {query.ItemId.Value}");
 
         if (query.MinPrice.HasValue)
-            whereConditions.Add($"i.out_price >= {query.MinPrice.Value}");
+            whereConditions.Add($"i.out_price >= {query.MinPrice.Value.ToString(CultureInfo.InvariantCulture)}");
 
         if (query.MaxPrice.HasValue)
-            whereConditions.Add($"i.out_price <= {query.MaxPrice.Value}");
+            whereConditions.Add($"i.out_price <= {query.MaxPrice.Value.ToString(CultureInfo.InvariantCulture)}");
 
         if (query.IsAvailable.HasValue)
         {

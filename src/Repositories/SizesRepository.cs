@@ -20,6 +20,7 @@ public class SizesRepository : ISizesRepository
         // Total is counted over the full unfiltered set, before paging.
         var count = await sizesQuery.CountAsync();
         var sizes = await sizesQuery
+            .OrderBy(s => s.SizeId)
             .Skip(pagedRequestDto.PageSize * (pagedRequestDto.PageNumber - 1))
             .Take(pagedRequestDto.PageSize)
             .ToListAsync();

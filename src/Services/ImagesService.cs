@@ -52,6 +52,7 @@ public class ImagesService : IImagesService
     /// </summary>
     private string GetRelativePathForUrl(string relativePath)
     {
+        relativePath = relativePath.Replace("\\", "/");
         // If path already starts with "images/", keep it, otherwise add it
         if (!relativePath.StartsWith("images/", StringComparison.OrdinalIgnoreCase))
         {

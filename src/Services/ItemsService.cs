@@ -268,18 +268,17 @@ namespace api.Services
             // ---- Compute CustomerQty in cart ---- //
             decimal? customerQty = null;
             // Customers are matched by ClientId and guests by SessionId. If the user is neither,
-            // customerQty stays null. The sum covers every cart row of that owner, not only this
-            // unit.
+            // customerQty stays null. The sum covers the owner's cart rows of this unit.
             if (_userContext.Current.IsCustomer == true)
             {
                 customerQty = await _dbContext.Carts
-                    .Where(cart => cart.ClientId == _userContext.Current.ClientId)
+                    .Where(cart => cart.ClientId == _userContext.Current.ClientId && cart.UnitId == unitId)
                     .SumAsync(c => c.Quantity);
             }
             else if (_userContext.Current.IsGuest == true)
             {
                 customerQty = await _dbContext.Carts
-                    .Where(cart => cart.SessionId == _userContext.Current.SessionId)
+                    .Where(cart => cart.SessionId == _userContext.Current.SessionId && cart.UnitId == unitId)
                     .SumAsync(c => c.Quantity);
             }
 
