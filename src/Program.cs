@@ -89,7 +89,7 @@ class Program
                 policy.RequireAssertion(_ => true);
             });
             var corsSettings = builder.Configuration.GetSection("Cors").Get<CorsSettings>();
-            var storageSettins = builder.Configuration.GetSection("Storage").Get<StorageSettings>();
+            var storageSettings = builder.Configuration.GetSection("Storage").Get<StorageSettings>();
             builder.Services.Configure<StorageSettings>(builder.Configuration.GetSection("Storage"));
             
             builder.Services.AddCors(options =>
@@ -245,7 +245,7 @@ class Program
         {
             // Image serving is skipped silently when the path is empty or the folder does not
             // exist at startup; a folder created later is not picked up until restart.
-            var imagesPath = storageSettins?.ImagesStoragePath;
+            var imagesPath = storageSettings?.ImagesStoragePath;
 
             // Ensure the path is absolute or relative to the content root
             if (!string.IsNullOrWhiteSpace(imagesPath))
