@@ -27,23 +27,23 @@ public class LinkedServerRepository : ILinkedServerRepository
 
     public async Task<string> CreateLinkedServerAsync()
     {
-        var outerConnStr = _connectionInfoManager.Outer;
+        var outerConnectionInfo = _connectionInfoManager.Outer;
 
         // A server cannot be linked to itself; callers get an exception rather than a SQL error.
         if (_connectionInfoManager.AreSameServer())
         {
             throw new InvalidOperationException(
-                $"Cannot create linked server: Main Server and Outer Server have the same Data Source : ({outerConnStr.DataSource}).");
+                $"Cannot create linked server: Main Server and Outer Server have the same Data Source : ({outerConnectionInfo.DataSource}).");
         }
 
         await _context.CreateLinkedServerAsync(
-            outerConnStr.DataSource,
-            outerConnStr.UserID,
-            outerConnStr.Password,
+            outerConnectionInfo.DataSource,
+            outerConnectionInfo.UserID,
+            outerConnectionInfo.Password,
             null
         );
 
-        return $"Linked server created for {outerConnStr.DataSource}.";
+        return $"Linked server created for {outerConnectionInfo.DataSource}.";
     }
 
 
@@ -61,10 +61,10 @@ public class LinkedServerRepository : ILinkedServerRepository
         var remoteDatabase = _connectionInfoManager.Outer.Database;
         // When both databases share one server, null tells the job to query the outer database
         // directly instead of through a linked server.
-        var removeServer = _connectionInfoManager.AreSameServer()
+        var linkedServer = _connectionInfoManager.AreSameServer()
             ? null              // no linked server if same server
             : remoteServer;
-        await _context.CreateSyncJobAsync(mainDb, removeServer,_connectionInfoManager.Outer.Database,intervalSeconds);
+        await _context.CreateSyncJobAsync(mainDb, linkedServer,_connectionInfoManager.Outer.Database,intervalSeconds);
 
         var scope = _connectionInfoManager.AreSameServer()
             ? "the main server"
@@ -76,11 +76,11 @@ public class LinkedServerRepository : ILinkedServerRepository
 
     public async Task<string> DropSyncJobAsync()
     {
-        var removeServer = _connectionInfoManager.Outer.DataSource;
-        var removeDatabase = _connectionInfoManager.Outer.Database;
+        var remoteServer = _connectionInfoManager.Outer.DataSource;
+        var remoteDatabase = _connectionInfoManager.Outer.Database;
         // Uses the same same-server rule as CreateSyncJobAsync so the drop targets the job that
         // was created.
-        await _context.DropSyncJobAsync(removeDatabase,_connectionInfoManager.AreSameServer()? null: removeServer);
+        await _context.DropSyncJobAsync(remoteDatabase,_connectionInfoManager.AreSameServer()? null: remoteServer);
         
         return "Synchronization job Dropped";
     }
