@@ -18,10 +18,8 @@ public class LinkedServerRepository : ILinkedServerRepository
     {
         // The linked server is looked up by the outer connection's data source name.
         var outerServer=_connectionInfoManager.Outer.DataSource;
-        var servers = await _context
+        return await _context
         .GetLinkedServerAsync(outerServer);
-
-        return servers;
     }
 
 
