@@ -88,10 +88,10 @@ public class UserContext : IUserContext
             case "Customer":
                 // A non-numeric identifier or price claim gives null instead of throwing.
                 ctx.ClientId = int.TryParse(claims.FirstOrDefault(c => c.Type == ClaimTypes.NameIdentifier)?.Value, out var cid)
-                               ? cid : (int?)null;
+                               ? cid : null;
                 ctx.Name = claims.FirstOrDefault(c => c.Type == ClaimTypes.Name)?.Value;
                 ctx.PriceId = int.TryParse(claims.FirstOrDefault(c => c.Type == "PriceId")?.Value, out var cpid)
-                               ? cpid : (int?)null;
+                               ? cpid : null;
                 break;
 
             case "Admin":
