@@ -51,8 +51,7 @@ namespace api.Controllers
 
             if (validSignature)
             {
-                var isValid = await _paymentService.ValidateSignature(request, signature);
-                validSignature = isValid;
+                validSignature = await _paymentService.ValidateSignature(request, signature);
             }
 
             if (!validSignature)
