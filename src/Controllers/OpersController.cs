@@ -75,7 +75,7 @@ namespace api.Controllers
         }
 
         [HttpDelete("{operId:int}")]
-        public async Task<IActionResult> CancleOrder([FromRoute] int operId, [FromQuery] bool? restoreItemsToCart)
+        public async Task<IActionResult> CancelOrder([FromRoute] int operId, [FromQuery] bool? restoreItemsToCart)
         {
             int? clientId = null;
             if (User.FindFirstValue(ClaimTypes.Role) == "Customer")

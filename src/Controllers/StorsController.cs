@@ -26,7 +26,7 @@ public class StorsController : ControllerBase
 
     [HttpPost("{storId}")]
     [Authorize(Policy = "AdminOnly")]
-    public async Task<IActionResult> UpdatetStorDetails([FromRoute] int storId, [FromBody] UpdateStorDetails updateStorDetails)
+    public async Task<IActionResult> UpdateStorDetails([FromRoute] int storId, [FromBody] UpdateStorDetails updateStorDetails)
     {
         var result = await _storsRepository.UpdateStorDetails(storId, updateStorDetails.IsStopped);    
         if(result is null)

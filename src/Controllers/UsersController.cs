@@ -17,7 +17,7 @@ public class UsersController : ControllerBase
     }
 
     [HttpGet]
-    public async Task<IActionResult> GetUserById()
+    public async Task<IActionResult> GetWebUser()
     {
         var userDto= await _userService.GetWebUser();
         return Ok(userDto);
