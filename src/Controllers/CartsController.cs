@@ -204,12 +204,12 @@ namespace api.Controllers
                 sessionId = userIdentifier;
             }
 
-            var deleteCartItem = await _cartsRepository.RemoveCartItem(cartId, clientId, sessionId);
-            if (deleteCartItem == null)
+            var removedCartItem = await _cartsRepository.RemoveCartItem(cartId, clientId, sessionId);
+            if (removedCartItem == null)
             {
                 return NotFound("Cart item not found.");
             }
-            return Ok(deleteCartItem);
+            return Ok(removedCartItem);
         }
     }
 }

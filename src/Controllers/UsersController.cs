@@ -19,7 +19,7 @@ public class UsersController : ControllerBase
     [HttpGet]
     public async Task<IActionResult> GetWebUser()
     {
-        var userDto= await _userService.GetWebUser();
-        return Ok(userDto);
+        var user= await _userService.GetWebUser();
+        return Ok(user);
     }
 }
