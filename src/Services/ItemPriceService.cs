@@ -5,16 +5,16 @@ namespace api.Services;
 public class ItemPriceService : IItemPriceService
 {
 
-    private IUserContext tm;
+    private IUserContext _userContext;
     public ItemPriceService(IUserContext userContext)
     {
-        tm = userContext;
+        _userContext = userContext;
     }
 
     public decimal GetItemPrice(Item item, int? defaultPriceId)
     {
         decimal itemPrice = item.OutPrice;
-        int? priceId = tm.Current.PriceId;
+        int? priceId = _userContext.Current.PriceId;
         if (priceId == null && defaultPriceId != null)
         {
             priceId = defaultPriceId;
