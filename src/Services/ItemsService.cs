@@ -211,14 +211,14 @@ namespace api.Services
             var hideUnAvailableItems = allowSaleWithMinusStoreQty
                 ? false
                 : await _settingService.GetBoolAsync("hide_unavailable_items") ?? false;
-            int? itemId = null;
-            decimal ReservedQty = 0;
+            int? typeId = null;
+            decimal reservedQty = 0;
             // Reserved stock is only subtracted when selling below zero stock is not allowed.
             // Otherwise a zero reservation is passed to MarketFilters.
             if (!allowSaleWithMinusStoreQty)
             {
-                itemId = await _dbContext.Items.Where(i => i.UnitId == unitId).Select(i => i.TypeId).FirstOrDefaultAsync();
-                ReservedQty = await _outerDbContext.GetResideReserveQtyAsync(itemId ?? 0);
+                typeId = await _dbContext.Items.Where(i => i.UnitId == unitId).Select(i => i.TypeId).FirstOrDefaultAsync();
+                reservedQty = await _outerDbContext.GetResideReserveQtyAsync(typeId ?? 0);
             }
             var sameUnIdItems = _dbContext.Items
                 .Include(i => i.Color)
@@ -236,7 +236,7 @@ namespace api.Services
                     .ThenInclude(p => p.Option) // Option for select and multiSelect types
                 .Include(i => i.OfferDet)
                 .Where(i => i.UnitId == unitId)
-                .MarketFilters(displayUnitType, hideUnAvailableItems, ReservedQty);
+                .MarketFilters(displayUnitType, hideUnAvailableItems, reservedQty);
 
             var item = await sameUnIdItems
                 .IncludeQuantity()
@@ -254,16 +254,16 @@ namespace api.Services
 
             // ---- Compute item Quantity ---- //
             var qty = item.Quantity;
-            var resideQty = qty;
+            var availableQuantity = qty;
             // The quantity shown is the stock minus the reserved quantity for the item's type,
             // converted from base units to this unit. It can be negative.
-            resideQty -= await _outerDbContext.GetResideReserveQtyAsync(_item.TypeId ?? 0) / _item.UnitConvert ?? 0;
+            availableQuantity -= await _outerDbContext.GetResideReserveQtyAsync(_item.TypeId ?? 0) / _item.UnitConvert ?? 0;
 
             // ---- Compute price ---- //
             var defaultPriceId = await _settingService.GetIntAsync("default_price_class");
             var offer = await _dbContext.Offers.FirstOrDefaultAsync();
             var checkOffer = CheckItemOffer(offer);
-            var ItemPrices = CalcItemPrices(_item, checkOffer, defaultPriceId);
+            var itemPrices = CalcItemPrices(_item, checkOffer, defaultPriceId);
 
             // ---- Compute CustomerQty in cart ---- //
             decimal? customerQty = null;
@@ -318,7 +318,7 @@ namespace api.Services
 
             var itemDto = _itemMapper.ToDetailsDto(
                 _item, mainImageUrl, allImagesUrl,
-                ItemPrices, offer, customerQty, resideQty,
+                itemPrices, offer, customerQty, availableQuantity,
                 allowSaleWithMinusStoreQty, sameItemBrandsVariants,
                 units: sameTypesUnitsNames
             );
