@@ -8,5 +8,5 @@ public interface IKindsService
     Task<List<KindDto>> GetAllKindsAsync(int? groupId = null);
     Task<List<KindDetailsDto>> GetAllKindsDetailsAsync();
     Task<KindDetails?> UpdateKindIsStoppedAsync(int kindId, bool isStopped);
-    Task<KindDetails?> UpdateKindNewNameAsync(int kindId, string newKind);
+    Task<KindDetails?> UpdateKindNewNameAsync(int kindId, string newKindName);
 }

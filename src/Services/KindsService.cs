@@ -55,9 +55,9 @@ namespace api.Services
             return kindDetails;
         }
 
-        public async Task<KindDetails> UpdateKindNewNameAsync(int kindId, string newKind)
+        public async Task<KindDetails> UpdateKindNewNameAsync(int kindId, string newKindName)
         {
-            var kindDetails = await _kindsDetailsRepository.UpdateKindNewName(kindId, newKind);
+            var kindDetails = await _kindsDetailsRepository.UpdateKindNewName(kindId, newKindName);
             return kindDetails;
         }
 
