@@ -14,7 +14,7 @@ namespace api.Services
         /// <summary>
         /// Results come back as a byte code rather than a bool.
         /// </summary>
-        byte RemoveImageByFilePath(string fileImage);
+        byte RemoveImageByFilePath(string filePath);
         byte RemoveImage(string fileUrl);
     }
 }
