@@ -26,10 +26,10 @@ namespace api.Helpers
 
             return new DateTime(year, month, day);
         }
-        public static TimeSpan ToTime(this string date)
+        public static TimeSpan ToTime(this string time)
         {
-            if (string.IsNullOrWhiteSpace(date)) return TimeSpan.Zero;
-            return TimeSpan.Parse(date);
+            if (string.IsNullOrWhiteSpace(time)) return TimeSpan.Zero;
+            return TimeSpan.Parse(time);
 
         }
         public static Int32 ToIntFromDate(this DateTime date)
