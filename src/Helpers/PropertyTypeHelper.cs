@@ -31,7 +31,7 @@ namespace api.Helpers
         }
 
 
-        public static object GetSettingValue(string value, PropertyType propertyType)
+        public static object GetPropertyValue(string value, PropertyType propertyType)
         {
             return propertyType switch
             {

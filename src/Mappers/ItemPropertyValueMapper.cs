@@ -23,7 +23,7 @@ namespace api.Mappers
                 PropertyName = itemPropertyValue.GroupProperty.Property.Name,
                 Value = itemPropertyValue.Value,
                 OptionId = itemPropertyValue.OptionId,
-                OptionValue = itemPropertyValue.Option != null ? PropertyTypeHelper.GetSettingValue(itemPropertyValue.Option.Value, itemPropertyValue.Option.GroupProperty.Property.PropertyType) : itemPropertyValue.Option?.Value
+                OptionValue = itemPropertyValue.Option != null ? PropertyTypeHelper.GetPropertyValue(itemPropertyValue.Option.Value, itemPropertyValue.Option.GroupProperty.Property.PropertyType) : itemPropertyValue.Option?.Value
             };
         }
     }

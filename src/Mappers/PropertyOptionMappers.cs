@@ -15,7 +15,7 @@ namespace api.Mappers
                     OptionId = propertyOption.OptionId,
                     GroupPropertyId = propertyOption.GroupPropertyId,
                     Value = propertyOption.GroupProperty != null 
-                    ? PropertyTypeHelper.GetSettingValue(propertyOption.Value, propertyOption.GroupProperty.Property.PropertyType) 
+                    ? PropertyTypeHelper.GetPropertyValue(propertyOption.Value, propertyOption.GroupProperty.Property.PropertyType) 
                     : propertyOption.Value,
                 };
             }
