@@ -42,26 +42,22 @@ public class GroupsService : IGroupsService
 
     public async Task<GroupProperty> AddGroupPropertyAsync(GroupProperty groupProperty)
     {
-        var result = await _groupsRepository.AddGroupPropertyAsync(groupProperty);
-        return result;
+        return await _groupsRepository.AddGroupPropertyAsync(groupProperty);
     }
     public async Task<GroupProperty> DeleteGroupPropertyAsync(int groupPropertyId)
     {
-        var result = await _groupsRepository.DeleteGroupPropertyAsync(groupPropertyId);
-        return result;
+        return await _groupsRepository.DeleteGroupPropertyAsync(groupPropertyId);
     }
 
 
     public async Task<GroupDetails> UpdateGroupIsStoppedAsync(int groupId, bool isStopped)
     {
-        var result = await _groupsDetailsRepository.UpdateGroupIsStopped(groupId, isStopped);
-        return result;
+        return await _groupsDetailsRepository.UpdateGroupIsStopped(groupId, isStopped);
     }
 
     public async Task<GroupDetails> UpdateGroupNewNameAsync(int groupId, string newGroupName)
     {
-        var result = await _groupsDetailsRepository.UpdateGroupNewName(groupId, newGroupName);
-        return result;
+        return await _groupsDetailsRepository.UpdateGroupNewName(groupId, newGroupName);
     }
 
 }

@@ -187,9 +187,7 @@ public class ImagesService : IImagesService
         }
 
         // Find first file matching the pattern
-        var matchingFile = Directory.GetFiles(fullPath, filePattern).FirstOrDefault();
-
-        return matchingFile;
+        return Directory.GetFiles(fullPath, filePattern).FirstOrDefault();
 
 
     }

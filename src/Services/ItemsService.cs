@@ -253,8 +253,7 @@ namespace api.Services
             var allImagesUrl = _imagesService.GetFilesUrls(Path.Combine("items", _item.UnitId.ToString()));
 
             // ---- Compute item Quantity ---- //
-            var qty = item.Quantity;
-            var availableQuantity = qty;
+            var availableQuantity = item.Quantity;
             // The quantity shown is the stock minus the reserved quantity for the item's type,
             // converted from base units to this unit. It can be negative.
             availableQuantity -= await _outerDbContext.GetResideReserveQtyAsync(_item.TypeId ?? 0) / _item.UnitConvert ?? 0;
@@ -420,14 +419,12 @@ namespace api.Services
             .ThenBy(i => i.UnitId);
             // The mapper and image lookup run in the final projection, so they run in memory for
             // each row EF Core returns.
-            var itemsQuery = await query.Select(i => _itemMapper.ToNameDto(
+            return await query.Select(i => _itemMapper.ToNameDto(
                 i.UnitId,
                 i.ItemName,
                 i.UnitName,
                 _imagesService.GetFileUrl(Path.Combine("items", i.UnitId.ToString(), "1.*"))
             )).ToListAsync();
-
-            return itemsQuery;
         }
 
         public async Task<PaginatedList<NItemDto>> GetBestSellersItems(int pageNumber, int pageSize)
@@ -568,11 +565,9 @@ namespace api.Services
         {
             // Dates are compared as integers built from the current UTC date.
             var todayDateInt = DateTimeHelper.ToIntFromDate(DateTime.UtcNow);
-            var checkOffer =
-                offer != null &&
+            return offer != null &&
                 (!offer.IntOverStartDate.HasValue || offer.IntOverStartDate.Value <= todayDateInt) &&
                 (!offer.IntOverEndDate.HasValue || offer.IntOverEndDate.Value >= todayDateInt);
-            return checkOffer;
         }
 
         // helper function for:
@@ -629,7 +624,7 @@ namespace api.Services
             // The discount is applied after tax. For example, 115 with a 10 discount gives 103.5,
             // and a null discount leaves the price with tax unchanged.
             decimal netPrice = priceWithTax * (1 - (discountPer ?? 0) / 100);
-            var ItemPrices = new ItemPrices()
+            return new ItemPrices()
             {
                 Price = price,
                 PriceWithTax = priceWithTax,
@@ -637,8 +632,6 @@ namespace api.Services
                 DiscountPer = discountPer,
                 OfferPriceId = offerPriceId
             };
-
-            return ItemPrices;
         }
 
     }

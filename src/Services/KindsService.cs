@@ -30,35 +30,29 @@ namespace api.Services
         {
             var kinds = await _kindsRepository.GetAllKindsAsync(groupId, false);
 
-            var kindsDto = kinds.Select(g =>
+            return kinds.Select(g =>
                 g.ToDto(_imagesService.GetFileUrl($"{Path.Combine("kinds", $"{g.KindId}.*")}"))
             ).ToList();
-
-            return kindsDto;
         }
 
         public async Task<List<KindDetailsDto>> GetAllKindsDetailsAsync()
         {
             var kinds = await _kindsRepository.GetAllKindsAsync(null, true);
 
-            var kindsDto = kinds.Select(g =>
+            return kinds.Select(g =>
                 g.ToDetailsDto(_imagesService.GetFileUrl(Path.Combine("kinds", $"{g.KindId}.*")))
             ).ToList();
-
-            return kindsDto;
         }
 
 
         public async Task<KindDetails> UpdateKindIsStoppedAsync(int kindId, bool isStopped)
         {
-            var kindDetails = await _kindsDetailsRepository.UpdateKindIsStopped(kindId, isStopped);
-            return kindDetails;
+            return await _kindsDetailsRepository.UpdateKindIsStopped(kindId, isStopped);
         }
 
         public async Task<KindDetails> UpdateKindNewNameAsync(int kindId, string newKindName)
         {
-            var kindDetails = await _kindsDetailsRepository.UpdateKindNewName(kindId, newKindName);
-            return kindDetails;
+            return await _kindsDetailsRepository.UpdateKindNewName(kindId, newKindName);
         }
 
     }

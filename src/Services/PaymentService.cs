@@ -290,7 +290,7 @@ namespace api.Services
                 Notes = payment.Notes
             };
 
-            var result = await _opersRepository.CreateOperAsync(order, bankPaymentMethod?.BankId, null)
+            _ = await _opersRepository.CreateOperAsync(order, bankPaymentMethod?.BankId, null)
                 ?? throw new Exception("Failed to create order after payment.");
         }
 

@@ -42,7 +42,7 @@ namespace api.Services
         public async Task<bool?> GetUserPower(string powerCode)
         {
             var cacheKey = $"user-power:{powerCode}";
-            var result = await _cache.GetOrCreateAsync(cacheKey, async entry =>
+            return await _cache.GetOrCreateAsync(cacheKey, async entry =>
             {
                 entry.AbsoluteExpirationRelativeToNow = TimeSpan.FromMinutes(5);
 
@@ -54,8 +54,6 @@ namespace api.Services
                 // result is never null here.
                 return powerState == "1";
             });
-
-            return result;
         }
 
     }
