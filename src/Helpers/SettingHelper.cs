@@ -21,9 +21,7 @@ namespace api.Helpers
         }
         public static Setting AssignValueOptions(this Setting setting)
         {
-            var _setting = setting;
-
-            _setting.ValueOptions = setting.SettingKey switch
+            setting.ValueOptions = setting.SettingKey switch
             {
                 // display_unit_type
                 "display_unit_type" => SettingsValuesOptions.DisplayUnitOptions,
@@ -32,7 +30,7 @@ namespace api.Helpers
                 _ => null
             };
 
-            return _setting;
+            return setting;
         }
 
     }
