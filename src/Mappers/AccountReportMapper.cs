@@ -13,7 +13,7 @@ namespace api.Mappers
         {
             // Date and time are stored apart and merged into one value here; the balance after the
             // operation becomes the current balance.
-            var accountReportDto = new AccountReportDto
+            return new AccountReportDto
             {
                 OperDate = DateTimeHelper.CombineDateAndTime(DateTimeHelper.ToDate(accountReport.OperDate), DateTimeHelper.ToTime(accountReport.OperTime)),
                 Debit = accountReport.Debit,
@@ -26,8 +26,6 @@ namespace api.Mappers
                 CurrencyName = accountReport.CurrencyName,
                 Notes = accountReport.Notes
             };
-
-            return accountReportDto;
         }
     }
 }

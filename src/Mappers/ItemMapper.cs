@@ -201,14 +201,13 @@ namespace api.Mappers
 
         public ItemNameDto ToNameDto(int unitId, string itemName, string unitName, string imageUrl)
         {
-            var itemNameDto = new ItemNameDto
+            return new ItemNameDto
             {
                 UnitId = unitId,
                 ItemName = itemName,
                 UnitName = unitName,
                 ImageUrl = imageUrl
             };
-            return itemNameDto;
         }
 
         /// <summary>
