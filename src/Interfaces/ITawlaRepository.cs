@@ -1,7 +1,12 @@
 using api.Models;
 
-namespace api.Interfaces;
-
-public partial interface ITawlaRepository
+namespace api.Interfaces
 {
+    public interface ITawlaRepository
+    {
+        /// <summary>
+        /// Returns every entry, unfiltered.
+        /// </summary>
+        Task<List<Tawla>> GetAllAsync();
+    }
 }
