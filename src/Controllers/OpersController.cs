@@ -81,7 +81,7 @@ namespace api.Controllers
             if (User.FindFirstValue(ClaimTypes.Role) == "Customer")
                 clientId = int.Parse(User.FindFirstValue(ClaimTypes.NameIdentifier));
 
-            var results = await _opersRepository.CancleOrderAsync(operId, restoreItemsToCart, clientId);
+            var results = await _opersRepository.CancelOrderAsync(operId, restoreItemsToCart, clientId);
             if (results.Status == 404)
                 return NotFound(results);
 

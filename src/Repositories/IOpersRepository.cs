@@ -15,6 +15,6 @@ namespace api.Repositories
         /// <summary>
         /// The restoreItemsToCart flag is nullable, allowing a third state besides yes and no.
         /// </summary>
-        Task<DeleteOperResponse> CancleOrderAsync(int operId, bool? restoreItemsToCart, int? clientId = null);
+        Task<DeleteOperResponse> CancelOrderAsync(int operId, bool? restoreItemsToCart, int? clientId = null);
     }
 }

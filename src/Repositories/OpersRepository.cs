@@ -331,7 +331,7 @@ namespace api.Repositories
 
             return new CreateOperResult { Success = true, Oper = orderHeader };
         }
-        public async Task<DeleteOperResponse> CancleOrderAsync(int operId, bool? restoreItemsToCart, int? clientId = null)
+        public async Task<DeleteOperResponse> CancelOrderAsync(int operId, bool? restoreItemsToCart, int? clientId = null)
         {
             var operHead = await _context.OperHeads.FirstOrDefaultAsync(o => o.OperId == operId);
 
