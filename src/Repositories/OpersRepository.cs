@@ -221,7 +221,7 @@ namespace api.Repositories
             var totalTaxValue = receiptValues.TotalTaxValue;
             var totalTaxPer = receiptValues.TotalTaxPer;
             var orderExpensesValue = address.City.ShippingPrice?.Price;
-            var markglobenetByTax = totalNetWithTax + orderExpensesValue;
+            var netValueWithTaxAndExpenses = totalNetWithTax + orderExpensesValue;
             int payMethodId = 1;
             decimal? sarafCashValue = 0;
             int? sarafAccId = 0;
@@ -229,7 +229,7 @@ namespace api.Repositories
             {
                 sarafAccId = bank.AccId;
                 payMethodId = 3;
-                sarafCashValue = markglobenetByTax;
+                sarafCashValue = netValueWithTaxAndExpenses;
             }
 
             var date = DateTime.UtcNow;
@@ -257,7 +257,7 @@ namespace api.Repositories
                 OperAddValueWithTax = addValue,
                 OperNetValue = totalNet,
                 OperExpenseValue = orderExpensesValue,
-                OperNetValueWithTaxAndExp = markglobenetByTax,
+                OperNetValueWithTaxAndExp = netValueWithTaxAndExpenses,
                 CashValue = 0,
                 ResideValue = null,
                 TaxPer = totalTaxPer,
@@ -283,7 +283,7 @@ namespace api.Repositories
                 ExtendTime2 = date,
                 InStorId = 0,
                 SarafAccId = sarafAccId,
-                SarafCashValue = sarafCashValue,    // if paymethod is cash sarafValue is 0 if not equal to the mark value
+                SarafCashValue = sarafCashValue,    // if paymethod is cash sarafValue is 0 if not equal to the net value
                 PayMethodId = (byte)payMethodId,
                 CityId = 0,
                 CountryId = 0,
