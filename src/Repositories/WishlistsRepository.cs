@@ -41,9 +41,9 @@ namespace api.Repositories
             return wishlistItem;
         }
 
-        public async Task<Wishlist?> RemoveWishlistItem(int cartId, int? clientId = null, string? sessionId = null)
+        public async Task<Wishlist?> RemoveWishlistItem(int wishlistId, int? clientId = null, string? sessionId = null)
         {
-            var wishlistItem = await _context.Wishlists.AsQueryable().FilterByClientOrSession(clientId, sessionId).FirstOrDefaultAsync(c => c.WishlistId == cartId);
+            var wishlistItem = await _context.Wishlists.AsQueryable().FilterByClientOrSession(clientId, sessionId).FirstOrDefaultAsync(c => c.WishlistId == wishlistId);
 
             if (wishlistItem == null)
             {
