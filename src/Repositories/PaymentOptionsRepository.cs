@@ -52,8 +52,8 @@ public class PaymentOptionsRepository : IPaymentOptionsRepository
         if (removedMethods.Count != 0)
         {
             // Loads all bank payment methods and filters in memory.
-            var bankPmsQuery = await _context.BankPaymentMethods.ToListAsync();
-            var bankPmsToRemove = bankPmsQuery.Where(x => removedMethods.Contains(x.PaymentMethodCode)).ToList();
+            var bankPms = await _context.BankPaymentMethods.ToListAsync();
+            var bankPmsToRemove = bankPms.Where(x => removedMethods.Contains(x.PaymentMethodCode)).ToList();
             if (bankPmsToRemove.Count > 0)
             {
                 _context.BankPaymentMethods.RemoveRange(bankPmsToRemove);
