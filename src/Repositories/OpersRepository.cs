@@ -111,7 +111,7 @@ namespace api.Repositories
             {
                 foreach (var operHead in paginatedOperHeads)
                 {
-                    await UpdateOperDto(operHead);
+                    await UpdateOperOrderState(operHead);
                 }
             }
 
@@ -133,10 +133,10 @@ namespace api.Repositories
             var useOuterDb = await _settingService.GetBoolAsync("use_outer_db");
             if (useOuterDb == true)
             {
-                await UpdateOperDto(oper);
+                await UpdateOperOrderState(oper);
                 foreach (var fatDet in oper.FatDets)
                 {
-                    await UpdateFatDetDto(fatDet);
+                    await UpdateFatDetDoneQty(fatDet);
                 }
             }
 
@@ -409,7 +409,7 @@ namespace api.Repositories
                 (c.AccId != null && operHead.BasicAccId == c.AccId || c.Uuid != null && operHead.AccUuid == c.Uuid));
         }
 
-        private async Task UpdateOperDto(OperHead operHead)
+        private async Task UpdateOperOrderState(OperHead operHead)
         {
             if (operHead != null && operHead.IsSavedInServer == 1 && operHead.OrderState != (byte)OrderStatus.Rejected)
             {
@@ -430,7 +430,7 @@ namespace api.Repositories
                 await _context.SaveChangesAsync();
             }
         }
-        private async Task UpdateFatDetDto(FatDet fatDet)
+        private async Task UpdateFatDetDoneQty(FatDet fatDet)
         {
             var orderOperHead = await _outerContext.OperHeads
                 .FirstOrDefaultAsync(o => o.ApiOperId == fatDet.OperId);
