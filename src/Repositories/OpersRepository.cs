@@ -302,7 +302,7 @@ namespace api.Repositories
                 AccUuAddress = plainAddress,
                 Tel1 = address.PhoneNumber,
                 IsWeb = 1,
-                OrderState = (byte)0
+                OrderState = (byte)OrderStatus.NewOrder
             };
 
             // The head, its lines and the emptied cart are saved together, or none of them.
