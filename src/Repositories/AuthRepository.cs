@@ -60,9 +60,7 @@ public class AuthRepository : IAuthRepository
         if (client == null || !client.IsEmailVerified)
             return null;
 
-        var info = await _context.ClientInfos.FirstOrDefaultAsync(c => c.ClientId == client.ClientId);
-
-        return info;
+        return await _context.ClientInfos.FirstOrDefaultAsync(c => c.ClientId == client.ClientId);
     }
 
     public async Task<RegisterResponseDto> Register(string name, string identifier, string password, string email, string? phoneNumber)
@@ -201,8 +199,7 @@ public class AuthRepository : IAuthRepository
         client.VerificationCode = null;
         await _context.SaveChangesAsync();
 
-        var info = await _context.ClientInfos.FirstOrDefaultAsync(c => c.ClientId == client.ClientId);
-        return info;
+        return await _context.ClientInfos.FirstOrDefaultAsync(c => c.ClientId == client.ClientId);
     }
 
 

@@ -17,11 +17,9 @@ namespace api.Repositories
 
         public async Task<List<BankPaymentMethod>> GetByBankIdAsync(int bankId)
         {
-            var methods = await _context.BankPaymentMethods
+            return await _context.BankPaymentMethods
                 .Where(x => x.BankId == bankId)
                 .ToListAsync();
-
-            return methods;
         }
 
         public async Task<BankPaymentMethod> AddAsync(BankPaymentMethod entity)

@@ -14,8 +14,7 @@ public class BankRepository : IBankRepository
 
     public async Task<List<Bank>> GetAllAsync()
     {
-        var banks = await _context.Banks.ToListAsync();
-        return banks;
+        return await _context.Banks.ToListAsync();
     }
 
 

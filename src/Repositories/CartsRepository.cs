@@ -46,9 +46,7 @@ public class CartsRepository : ICartsRepository
             cartDtos.Add(cartDto);
         }
 
-        var response = _cartMapper.ToCartResponse(cartDtos, receiptValues);
-
-        return response;
+        return _cartMapper.ToCartResponse(cartDtos, receiptValues);
     }
 
     public async Task<CartDto> AddCartItem(Cart cartItem)

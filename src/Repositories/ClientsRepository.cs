@@ -51,9 +51,7 @@ namespace api.Repositories
 
         public async Task<ClientInfo?> GetClientByIdAsync(int clientId)
         {
-            var client = await _context.ClientInfos.FirstOrDefaultAsync(c => c.ClientId == clientId);
-
-            return client;
+            return await _context.ClientInfos.FirstOrDefaultAsync(c => c.ClientId == clientId);
         }
 
         public async Task<ClientInfo?> UpdateClientAccountReportPower(int clientId, bool hasAccountReport)
@@ -70,8 +68,7 @@ namespace api.Repositories
 
             // Re-read from ClientInfos so the caller gets the client as that set shows it after
             // the save.
-            var result = await _context.ClientInfos.FirstOrDefaultAsync(ci => ci.ClientId == clientId);
-            return result;
+            return await _context.ClientInfos.FirstOrDefaultAsync(ci => ci.ClientId == clientId);
         }
     }
 }

@@ -29,9 +29,7 @@ namespace api.Repositories
                     .Where(g => g.GroupDetails == null || !g.GroupDetails.IsStopped);
             }
 
-            var groupsList = await groupsQuery.ToListAsync();
-
-            return groupsList;
+            return await groupsQuery.ToListAsync();
         }
 
         public async Task<List<GroupProperty>> GetGroupPropertiesAsync(int? groupId, bool includeGeneral)
@@ -49,9 +47,7 @@ namespace api.Repositories
             // general properties come back, and with it unset the list is empty.
             groupPropertiesQuery = groupPropertiesQuery.Where(gp => (includeGeneral && gp.GroupId == null) || (gp.GroupId == groupId));
 
-            List<GroupProperty> groupPropertiesList = await groupPropertiesQuery.ToListAsync();
-
-            return groupPropertiesList;
+            return await groupPropertiesQuery.ToListAsync();
         }
 
         public async Task<GroupProperty> AddGroupPropertyAsync(GroupProperty groupProperty)

@@ -20,9 +20,7 @@ namespace api.Repositories
 
         public async Task<decimal?> GetItemDiscount(Item item)
         {
-            var discount = await GetDiscountByTypeId(item.TypeId ?? 0);
-
-            return discount;
+            return await GetDiscountByTypeId(item.TypeId ?? 0);
         }
 
         public async Task<ItemDto> PutItemDiscount(ItemDto item)

@@ -23,13 +23,11 @@ namespace api.Repositories
             // values with no type match.
             var typeId = await _context.Items.Where(i => i.UnitId == unitId).Select(i => i.TypeId).FirstOrDefaultAsync();
 
-            var itemsPropertyValues = await _context.ItemPropertyValues.Include(ipv => ipv.GroupProperty)
+            return await _context.ItemPropertyValues.Include(ipv => ipv.GroupProperty)
                                                     .ThenInclude(ipv => ipv.Property)
                                                     .Include(ipv => ipv.Option)
                                                     .Where(ipv => ipv.TypeId == typeId)
                                                     .ToListAsync();
-
-            return itemsPropertyValues;
         }
 
         public async Task<ItemPropertyValue?> AddItemPropertyValue(int unitId, int groupPropertyId, string value, int? optionId)

@@ -453,9 +453,7 @@ public class ItemsRepository : IItemsRepository
 
         query = await ApplyItemFiltersAsync(query);
 
-        var item = await query.FirstOrDefaultAsync();
-
-        return item!;
+        return await query.FirstOrDefaultAsync();
     }
 
     /// <summary>

@@ -36,8 +36,7 @@ namespace api.Repositories
                 query = query.Where(k => k.KindDetails == null || !k.KindDetails.IsStopped);
             }
 
-            var results = await query.ToListAsync();
-            return results;
+            return await query.ToListAsync();
 
         }
     }

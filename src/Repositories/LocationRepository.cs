@@ -22,37 +22,33 @@ public class LocationRepository : ILocationRepository
     /// </summary>
     public async Task<List<Country>> GetCountriesAsync()
     {
-        var countries = await _context.Countries
+        return await _context.Countries
             .OrderBy(c => c.CountryName)
             .ToListAsync();
-        return countries;
     }
 
     public async Task<List<State>> GetStatesByCountryAsync(int countryId)
     {
-        var states = await _context.States
+        return await _context.States
             .Where(s => s.CountryId == countryId)
             .OrderBy(s => s.StateName)
             .ToListAsync();
-        return states;
     }
 
     public async Task<List<City>> GetCitiesByStateAsync(int stateId)
     {
-        var cities = await _context.Cities
+        return await _context.Cities
             .Where(c => c.StateId == stateId)
             .OrderBy(c => c.CityName)
             .ToListAsync();
-        return cities;
     }
 
     public async Task<List<Region>> GetRegionsByCityAsync(int cityId)
     {
-        var regions = await _context.Regions
+        return await _context.Regions
             .Where(r => r.CityId == cityId)
             .OrderBy(r => r.RegionName)
             .ToListAsync();
-        return regions;
     }
 
     #endregion

@@ -140,9 +140,7 @@ namespace api.Repositories
                 }
             }
 
-            var operDto = oper.ToDto(oper.FatDets.Select(f => f.ToDto(_itemMapper.ToDto(f.Item))).ToList());
-
-            return operDto;
+            return oper.ToDto(oper.FatDets.Select(f => f.ToDto(_itemMapper.ToDto(f.Item))).ToList());
         }
         public async Task<CreateOperResult> CreateOperAsync(CreateOrderRequest createOrderRequest, int? bankId = null, IFormFile? image = null)
         {

@@ -16,8 +16,7 @@ public class OptionsRepository : IOptionsRepository
     public async Task<List<Option>> GetAllOptionsAsync()
     {
         // Loads every row untracked-or-not as stored; no filtering or ordering is applied.
-        var options = await _context.Options.ToListAsync();
-        return options;
+        return await _context.Options.ToListAsync();
     }
 
     /// <summary>
@@ -25,7 +24,6 @@ public class OptionsRepository : IOptionsRepository
     /// </summary>
     public Option GetOptionValueByCodeAsync(string optionCode)
     {
-        var option = _context.Options.FirstOrDefault(o => o.OptionCode == optionCode);
-        return option;
+        return _context.Options.FirstOrDefault(o => o.OptionCode == optionCode);
     }
 }

@@ -16,7 +16,6 @@ public class PriceClassesRepository : IPriceClassesRepository
     public async Task<List<PriceClass>> GetAllAsync()
     {
         // Untracked read; edits to the returned list are not saved by this context.
-        var priceClasses = await _context.PriceClasses.AsNoTracking().ToListAsync();
-        return priceClasses;
+        return await _context.PriceClasses.AsNoTracking().ToListAsync();
     }
 }

@@ -28,18 +28,15 @@ public class PropertiesOptionsRepository : IPropertiesOptionsRepository
             propertiesOptionsQuery = propertiesOptionsQuery.Where(p => p.GroupPropertyId == groupPropertyId.Value);
         }
 
-        var propertiesOptions = await propertiesOptionsQuery.ToListAsync();
-        return propertiesOptions;
+        return await propertiesOptionsQuery.ToListAsync();
     }
 
     public async Task<PropertyOption?> GetPropertyOptionByIdAsync(int propertyOptionId)
     {
-        var propertyOption = await _context.PropertiesOptions
+        return await _context.PropertiesOptions
             .Include(p => p.GroupProperty)
             .ThenInclude(g => g.Property)
             .FirstOrDefaultAsync(p => p.OptionId == propertyOptionId);
-
-        return propertyOption;
     }
 
     public async Task<PropertyOption> AddPropertyOptionAsync(PropertyOption propertyOption)

@@ -16,15 +16,13 @@ public class PropertiesRepository : IPropertiesRepository
     
     public async Task<List<Property>> GetAllPropertiesAsync()
     {
-        var properties = await _context.Properties.ToListAsync();
-        return properties;
+        return await _context.Properties.ToListAsync();
     }
 
     public async Task<Property?> GetPropertyByIdAsync(int propertyId)
     {
         // Returns null when no property has this id.
-        var property = await _context.Properties.FindAsync(propertyId);
-        return property;
+        return await _context.Properties.FindAsync(propertyId);
     }
 
     public async Task<Property> AddPropertyAsync(Property property)

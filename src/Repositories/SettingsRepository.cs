@@ -21,7 +21,7 @@ public class SettingsRepository : ISettingsRepository
     {
         // The whole list is cached for an hour under one key; updates below refresh it, but direct
         // database edits stay hidden until expiry.
-        var settings = await _cache.GetOrCreateAsync("all_settings", async entry =>
+        return await _cache.GetOrCreateAsync("all_settings", async entry =>
         {
             entry.AbsoluteExpirationRelativeToNow = TimeSpan.FromMinutes(60);
             var settings = await _context.Settings.AsNoTracking().ToListAsync();
@@ -33,7 +33,6 @@ public class SettingsRepository : ISettingsRepository
             
             return settings;
         });
-        return settings;
     }
 
     public async Task<Setting?> GetSettingByKeyAsync(string key)

@@ -33,21 +33,18 @@ public class ShippingPricesRepository : IShippingPricesRepository
 
         citiesQuery = citiesQuery.Where(c => c.State.CountryId == countryId);
 
-        var cities = await citiesQuery.ToListAsync();
-        return cities;
+        return await citiesQuery.ToListAsync();
     }
 
     
 
     public async Task<City?> GetCityById(int cityId)
     {
-        var city = await _context.Cities
+        return await _context.Cities
             .Include(c => c.ShippingPrice)
             .Include(c => c.State)
             .ThenInclude(s => s.Country)
             .FirstOrDefaultAsync(c => c.CityId == cityId);
-
-        return city;
     }
 
     /// <summary>

@@ -18,8 +18,7 @@ namespace api.Repositories
         {
            
 
-            var stores = await dbContext.Stors.Include(s => s.StorDetails).ToListAsync();
-            return stores;
+            return await dbContext.Stors.Include(s => s.StorDetails).ToListAsync();
         }
 
         public async Task<Stor?> UpdateStorDetails(int storId, bool isStopped)

@@ -13,9 +13,8 @@ namespace api.Repositories
         }
         public async Task<List<Tawla>> GetAllAsync()
         {
-            var tawlas = await _context.Tawlas
+            return await _context.Tawlas
                                       .ToListAsync();
-            return tawlas;
         }
 
 

@@ -25,9 +25,7 @@ namespace api.Repositories
         {
             var wishlistItems = await _context.Wishlists.AsQueryable().FilterByClientOrSession(clientId: clientId, sessionId: sessionId).Include(c => c.Item).ToListAsync();
 
-            var wishlist = wishlistItems.Select(w => w.ToDto(itemDto: _itemMapper.ToDto(item: w.Item))).ToList();
-
-            return wishlist;
+            return wishlistItems.Select(w => w.ToDto(itemDto: _itemMapper.ToDto(item: w.Item))).ToList();
         }
 
         public async Task<Wishlist> AddWishlistItem(Wishlist wishlistItem)
