@@ -318,7 +318,7 @@ public class ItemsRepository : IItemsRepository
                 x.ReservedApiQuantity,
                 SoldQuantity = _context.FatDets
                     .Where(fd => fd.UnitId == x.Item.UnitId)
-                    .Sum(fd => (decimal?)fd.FatQty)
+                    .Sum(fd => fd.FatQty)
             })
             .Where(i => i.SoldQuantity != null && i.SoldQuantity > 0)
             .OrderByDescending(i => i.SoldQuantity)
