@@ -111,7 +111,7 @@ namespace api.Repositories
             {
                 foreach (var operHead in paginatedOperHeads)
                 {
-                    await UpdateOperDto(operHead);
+                    await UpdateOperOrderState(operHead);
                 }
             }
 
@@ -133,16 +133,14 @@ namespace api.Repositories
             var useOuterDb = await _settingService.GetBoolAsync("use_outer_db");
             if (useOuterDb == true)
             {
-                await UpdateOperDto(oper);
+                await UpdateOperOrderState(oper);
                 foreach (var fatDet in oper.FatDets)
                 {
-                    await UpdateFatDetDto(fatDet);
+                    await UpdateFatDetDoneQty(fatDet);
                 }
             }
 
-            var operDto = oper.ToDto(oper.FatDets.Select(f => f.ToDto(_itemMapper.ToDto(f.Item))).ToList());
-
-            return operDto;
+            return oper.ToDto(oper.FatDets.Select(f => f.ToDto(_itemMapper.ToDto(f.Item))).ToList());
         }
         public async Task<CreateOperResult> CreateOperAsync(CreateOrderRequest createOrderRequest, int? bankId = null, IFormFile? image = null)
         {
@@ -221,7 +219,7 @@ namespace api.Repositories
             var totalTaxValue = receiptValues.TotalTaxValue;
             var totalTaxPer = receiptValues.TotalTaxPer;
             var orderExpensesValue = address.City.ShippingPrice?.Price;
-            var markglobenetByTax = totalNetWithTax + orderExpensesValue;
+            var netValueWithTaxAndExpenses = totalNetWithTax + orderExpensesValue;
             int payMethodId = 1;
             decimal? sarafCashValue = 0;
             int? sarafAccId = 0;
@@ -229,7 +227,7 @@ namespace api.Repositories
             {
                 sarafAccId = bank.AccId;
                 payMethodId = 3;
-                sarafCashValue = markglobenetByTax;
+                sarafCashValue = netValueWithTaxAndExpenses;
             }
 
             var date = DateTime.UtcNow;
@@ -257,7 +255,7 @@ namespace api.Repositories
                 OperAddValueWithTax = addValue,
                 OperNetValue = totalNet,
                 OperExpenseValue = orderExpensesValue,
-                OperNetValueWithTaxAndExp = markglobenetByTax,
+                OperNetValueWithTaxAndExp = netValueWithTaxAndExpenses,
                 CashValue = 0,
                 ResideValue = null,
                 TaxPer = totalTaxPer,
@@ -283,7 +281,7 @@ namespace api.Repositories
                 ExtendTime2 = date,
                 InStorId = 0,
                 SarafAccId = sarafAccId,
-                SarafCashValue = sarafCashValue,    // if paymethod is cash sarafValue is 0 if not equal to the mark value
+                SarafCashValue = sarafCashValue,    // if paymethod is cash sarafValue is 0 if not equal to the net value
                 PayMethodId = (byte)payMethodId,
                 CityId = 0,
                 CountryId = 0,
@@ -302,7 +300,7 @@ namespace api.Repositories
                 AccUuAddress = plainAddress,
                 Tel1 = address.PhoneNumber,
                 IsWeb = 1,
-                OrderState = (byte)0
+                OrderState = (byte)OrderStatus.NewOrder
             };
 
             // The head, its lines and the emptied cart are saved together, or none of them.
@@ -331,7 +329,7 @@ namespace api.Repositories
 
             return new CreateOperResult { Success = true, Oper = orderHeader };
         }
-        public async Task<DeleteOperResponse> CancleOrderAsync(int operId, bool? restoreItemsToCart, int? clientId = null)
+        public async Task<DeleteOperResponse> CancelOrderAsync(int operId, bool? restoreItemsToCart, int? clientId = null)
         {
             var operHead = await _context.OperHeads.FirstOrDefaultAsync(o => o.OperId == operId);
 
@@ -409,7 +407,7 @@ namespace api.Repositories
                 (c.AccId != null && operHead.BasicAccId == c.AccId || c.Uuid != null && operHead.AccUuid == c.Uuid));
         }
 
-        private async Task UpdateOperDto(OperHead operHead)
+        private async Task UpdateOperOrderState(OperHead operHead)
         {
             if (operHead != null && operHead.IsSavedInServer == 1 && operHead.OrderState != (byte)OrderStatus.Rejected)
             {
@@ -430,7 +428,7 @@ namespace api.Repositories
                 await _context.SaveChangesAsync();
             }
         }
-        private async Task UpdateFatDetDto(FatDet fatDet)
+        private async Task UpdateFatDetDoneQty(FatDet fatDet)
         {
             var orderOperHead = await _outerContext.OperHeads
                 .FirstOrDefaultAsync(o => o.ApiOperId == fatDet.OperId);

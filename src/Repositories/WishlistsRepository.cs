@@ -25,9 +25,7 @@ namespace api.Repositories
         {
             var wishlistItems = await _context.Wishlists.AsQueryable().FilterByClientOrSession(clientId: clientId, sessionId: sessionId).Include(c => c.Item).ToListAsync();
 
-            var wishlist = wishlistItems.Select(w => w.ToDto(itemDto: _itemMapper.ToDto(item: w.Item))).ToList();
-
-            return wishlist;
+            return wishlistItems.Select(w => w.ToDto(itemDto: _itemMapper.ToDto(item: w.Item))).ToList();
         }
 
         public async Task<Wishlist> AddWishlistItem(Wishlist wishlistItem)
@@ -41,9 +39,9 @@ namespace api.Repositories
             return wishlistItem;
         }
 
-        public async Task<Wishlist?> RemoveWishlistItem(int cartId, int? clientId = null, string? sessionId = null)
+        public async Task<Wishlist?> RemoveWishlistItem(int wishlistId, int? clientId = null, string? sessionId = null)
         {
-            var wishlistItem = await _context.Wishlists.AsQueryable().FilterByClientOrSession(clientId, sessionId).FirstOrDefaultAsync(c => c.WishlistId == cartId);
+            var wishlistItem = await _context.Wishlists.AsQueryable().FilterByClientOrSession(clientId, sessionId).FirstOrDefaultAsync(c => c.WishlistId == wishlistId);
 
             if (wishlistItem == null)
             {
