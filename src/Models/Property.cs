@@ -1,15 +1,17 @@
-using System;
+using api.Constants.Properties;
 
 namespace api.Models;
 
 /// <summary>
-/// Property definition shared by groups through GroupProperty.
+/// A property whose PropertyType decides how its values are given; it links to groups through
+/// GroupProperty.
 /// </summary>
 public partial class Property
 {
-    /// <summary>
-    /// ValueType decides whether ItemPropertyValue uses Value or OptionId.
-    /// </summary>
-    public string ValueType { get; set; } // (text, number, option)
-    public string Unit { get; set; }
+    public int PropertyId { get; set; }
+    public string? Name { get; set; }
+
+    public PropertyType PropertyType { get; set; }
+    
+    public ICollection<GroupProperty> GroupProperties { get; set; } = new List<GroupProperty>();
 }
