@@ -28,7 +28,7 @@ namespace api.Controllers
         [HttpGet("{optionCode}")]
         public IActionResult GetOptionValueByCode(string optionCode)
         {
-            var optionValue = _optionsRepository.GetOptionValueByCodeAsync(optionCode);
+            var optionValue = _optionsRepository.GetOptionValueByCode(optionCode);
 
             if (optionValue == null)
                 return NotFound();

@@ -6,8 +6,8 @@ namespace api.Interfaces
     {
         Task<List<Option>> GetAllOptionsAsync();
         /// <summary>
-        /// Synchronous despite the Async suffix; callers must not await it.
+        /// Synchronous: it returns the option itself, not a task.
         /// </summary>
-        Option GetOptionValueByCodeAsync(string optionCode);
+        Option GetOptionValueByCode(string optionCode);
     }
 }

@@ -20,9 +20,9 @@ public class OptionsRepository : IOptionsRepository
     }
 
     /// <summary>
-    /// Synchronous despite the Async suffix; returns null when no option has the given code.
+    /// Synchronous; returns null when no option has the given code.
     /// </summary>
-    public Option GetOptionValueByCodeAsync(string optionCode)
+    public Option GetOptionValueByCode(string optionCode)
     {
         return _context.Options.FirstOrDefault(o => o.OptionCode == optionCode);
     }
